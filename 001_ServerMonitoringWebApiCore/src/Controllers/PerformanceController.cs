@@ -1,0 +1,173 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Data.SqlClient;
+using System.Linq;
+using System.Security.Cryptography.X509Certificates;
+
+using Microsoft.AspNetCore.Mvc;
+
+using log4net;
+
+using Newtonsoft.Json;
+
+using ServerMonitoring.Common;
+using ServerMonitoring.Common.Entities.DataModels;
+using System.Data.Entity.Infrastructure;
+
+namespace ServerMonitoring.WebApiCore.Controllers;
+
+[Route("api/[controller]/[action]")]
+public class PerformanceController : Controller
+{
+    private static readonly ILog log = LogManager.GetLogger("PerformanceController");
+
+    [HttpPost]
+    public IActionResult InsertPerformance([FromBody] SignedMessage request)
+    {
+        try
+        {
+            DateTime requestReceived = DateTime.UtcNow;
+            List<PerformanceMeasure> measure = JsonConvert.DeserializeObject<List<PerformanceMeasure>>(request.Message);
+            if (measure == null || measure.Count == 0) 
+            {
+                
+                return Unauthorized();
+            }
+            // WARNING : WE SUPPOSE here that all measures are for same server id
+            var firstmeasure = measure[0];
+            var agent = Server.ReadByUniqueId(firstmeasure.ServerId);
+            if (agent == null)
+            {
+                log.Error("Failed to find agent with unique id: " + firstmeasure.ServerId);
+                return Unauthorized();
+            }
+            if (agent.Certificate != null && agent.Certificate.Length > 0)
+            {
+                using (X509Certificate2 x509 = new X509Certificate2(agent.Certificate))
+                {
+                    Signing singing = new Signing(x509, request.Message);
+                    if (singing.Verify(request.Signature) == false)
+                    {
+                        log.Error("Failed to validate signature from agent: " + firstmeasure.ServerId);
+                        return StatusCode(403);
+                    }
+                }
+            }
+            if (agent.LastRequest.HasValue && (firstmeasure.Date - agent.LastRequest.Value).TotalMinutes <= -1) // allow 1 minute delta 
+            {
+                log.Error("Failed to validate timestamp for agent: " + agent.Id);
+                    
+                log.Debug("Last request: " + agent.LastRequest.Value);
+                log.Debug("Message date: " + firstmeasure.Date);
+                    
+                return Conflict(); // status 409 CONFLICT
+            }
+            agent.LastRequest = requestReceived;
+            using (ServerMonitoringEntities db = new ServerMonitoringEntities(Server.EntityConnectionString))
+            {
+                db.SingleUpdate(agent);
+                db.SaveChanges();
+                db.Performance.AddRange(measure.Select(a => new Performance()
+                {
+                    CpuUsed = (decimal)a.Cpu,
+                    MemoryUsed = (decimal)a.Memory,
+                    DiskReadUsage = (decimal)a.DiskReadUsage,
+                    DiskWriteUsage = (decimal)a.DiskWriteUsage,
+                    Date = a.Date,
+                    ServerId = a.ServerId
+                }));
+                db.SaveChanges();
+            }
+
+            Server.RecordCpuMeasure(firstmeasure.ServerId, firstmeasure);
+            Server.RecordMemoryMeasure(firstmeasure.ServerId, firstmeasure);
+            Server.RecordDiskReadUsageMeasure(firstmeasure.ServerId, firstmeasure);
+            Server.RecordDiskWriteUsageMeasure(firstmeasure.ServerId, firstmeasure);
+            return Ok();
+        }
+        catch (DbUpdateException ex)
+        {
+            SqlException sqlException = ex.InnerException as SqlException;
+            if (sqlException != null)
+            {
+                if (sqlException.Number == 1105 /*Could not allocate space*/)
+                {
+                    log.Error("Db seems to be full ; trying to launch ServerMonitoring.Service if not up", sqlException);
+                    var serviceName = $"{Server.ServiceName}-Service";
+                    Common.Utils.RestartService(serviceName);
+                }
+                else
+                {
+                    log.Error("Database error occurred", sqlException);
+                }
+            }
+            else
+            {
+                log.Error("Database error occurred", ex);
+            }
+            return StatusCode(500);
+        }
+        catch (Exception ex)
+        {
+            log.Error("An error occurred while inserting perfomance counters");
+            log.Error(ex);
+            return StatusCode(500);
+        }
+    }
+
+    [HttpPost]
+    public IActionResult InsertDiskUsage([FromBody] SignedMessage request)
+    {
+        try
+        {
+            var messageTuple = JsonConvert.DeserializeObject<(short Id, List<DiskUsageMeasure> Measures)>(request.Message);
+            List<DiskUsageMeasure> measures = messageTuple.Measures;
+            short serverId = messageTuple.Id;
+            var agent = Server.ReadByUniqueId(serverId);
+            if (agent == null)
+            {
+                log.Error("Failed to find agent with unique id: " + serverId);
+                return Unauthorized();
+            }
+            if (agent.Certificate != null && agent.Certificate.Length > 0)
+            {
+                using (X509Certificate2 x509 = new X509Certificate2(agent.Certificate))
+                {
+                    Signing singing = new Signing(x509, request.Message);
+                    if (singing.Verify(request.Signature) == false)
+                    {
+                        log.Error("Failed to validate signature from agent: " + serverId);
+                        return StatusCode(403);
+                    }
+                }
+            }
+            List<DiskUsage> diskUsage = new List<DiskUsage>();
+            foreach (var measure in measures)
+            {
+                foreach (var key in measure.Measures)
+                {
+                    diskUsage.Add(new DiskUsage()
+                    {
+                        Date = measure.Date,
+                        DiskName = key.Key,
+                        Usage = (byte)key.Value,
+                        ServerId = serverId
+                    });
+                }
+            }
+            using (ServerMonitoringEntities db = new ServerMonitoringEntities(Server.EntityConnectionString))
+            {
+                db.DiskUsage.AddRange(diskUsage);
+                db.SaveChanges();
+                Server.RecordDiskUsageMeasure(serverId, diskUsage);
+            }
+            return Ok();
+        }
+        catch (Exception ex)
+        {
+            log.Error("An error occurred while inserting disk usage", ex);
+            return StatusCode(500);
+        }
+    }
+}

@@ -1,0 +1,23 @@
+namespace ServerMonitoring.Common.Entities.DataModels
+{
+    /// <summary>
+    /// Row shape read through a DbSet rather than a table; Server_Names keeps its underscore so it
+    /// maps to the column name, and Unit comes from the alert type.
+    /// </summary>
+    public class GetAlerts
+    {
+        public int Id { get; set; }
+        public int AlertTypeId { get; set; }
+        public bool ThresholdOrder { get; set; }
+        public double Threshold { get; set; }
+        public string Unit { get; set; }
+        public int? MinutesBeforeFiring { get; set; }
+        public string Alert { get; set; }
+        public string Email { get; set; }
+        public string Server_Names { get; set; }
+        public bool IsEmailEnabled { get; set; }
+        public bool IsTeamsEnabled { get; set; }
+        public bool IsWindowsAlertEnabled { get; set; }
+        public bool IsSmsEnabled { get; set; }
+    }
+}
