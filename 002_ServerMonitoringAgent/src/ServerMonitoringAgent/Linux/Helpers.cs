@@ -41,7 +41,7 @@ internal static class Helpers
             AgentName = CertificateManager.Certificate.SubjectName.Name.Replace("CN=", ""),
             Certificate = CertificateManager.Certificate.GetRawCertDataString(),
             MachineName = Environment.MachineName,
-            Uri = Utils.GetPublicIPAddress().ToString(),
+            Uri = Utils.GetPublicIPAddress()?.ToString(),
             Os = OsEnum.Linux
         };
 

@@ -5,7 +5,7 @@ namespace ServerMonitoringAgent.Linux;
 internal static partial class Utils
 {
     /// <summary>
-    /// Returns null when both lookups fail; Join calls ToString on the result directly.
+    /// Returns null when both lookups fail.
     /// </summary>
     public static IPAddress GetPublicIPAddress()
     {

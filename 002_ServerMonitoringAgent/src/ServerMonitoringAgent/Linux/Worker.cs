@@ -101,6 +101,10 @@ namespace ServerMonitoringAgent.Linux
             {
                 var useOfProcess = new List<UseOfProcessDto>();
 
+                // fetch not sent useOfProcess data
+                var useOfProcessDataFromFile = FailedDataHandler.LoadUseOfProcessData();
+                sessionsToSendToPingForCpuCore.AddRange(useOfProcessDataFromFile);
+
                 foreach (var user in sessionsToSendToPingForCpuCore)
                 {
                     var sp = user.UserName;
@@ -112,10 +116,6 @@ namespace ServerMonitoringAgent.Linux
                         useOfProcess.Add(new UseOfProcessDto { ProcessId = processId, ServerId = currentPerf.ServerId, UserId = userId, SessionStateId = (int)user.State, Date = utcNow, SessionId = user.SessionId, CpuUsed = process.Cpu, MemoryUsed = process.Ram, BytesIn = process.BytesIn, BytesOut = process.BytesOut });
                     }
                 }
-
-                // fetch not sent useOfProcess data
-                var useOfProcessDataFromFile = FailedDataHandler.LoadUseOfProcessData();
-                sessionsToSendToPingForCpuCore.AddRange(useOfProcessDataFromFile);
 
                 if (useOfProcess.Count == 0)
                 {

@@ -1,0 +1,7 @@
+namespace ServerMonitoring.Common
+{
+    public class ServerDto
+    {
+        public short Id { get; set; }
+    }
+}
