@@ -25,8 +25,8 @@ namespace 록
         {
             // Both URLs are read before the try, so a failure while reading them is not caught by
             // this method.
-            string powerAutomateUrl = 롰.록(b.z.뢇(), b.z.롿롽(), b.z.뢭()).ToString();
-            string webhookUrl = 롰.록(b.z.뢇(), b.z.롿뢁(), b.z.뢭()).ToString();
+            string powerAutomateUrl = SettingsHelper.GetSettingValue(b.z.뢇(), b.z.롿롽(), b.z.뢭()).ToString();
+            string webhookUrl = SettingsHelper.GetSettingValue(b.z.뢇(), b.z.롿뢁(), b.z.뢭()).ToString();
             try
             {
                 // The workflow URL takes precedence. The webhook is used only when the workflow

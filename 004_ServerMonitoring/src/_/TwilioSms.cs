@@ -27,7 +27,7 @@ namespace 록
         ///  Registry subkey for storing the privacy encryption key.
         ///  It is encrypted in Base64 encoded string.
         /// </summary>
-        private const string RegistrySubkey = "4FA946C9-0C83-45B2-ABCD-AE3949B1B9EB";
+        internal const string RegistrySubkey = "4FA946C9-0C83-45B2-ABCD-AE3949B1B9EB";
 
         /// <summary>
         /// A static constructor runs once before the first member is used, so Log is set before any

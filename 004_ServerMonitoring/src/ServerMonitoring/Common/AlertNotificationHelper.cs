@@ -7,6 +7,8 @@ namespace ServerMonitoring.Common
     using System.Linq;
     using System;
     using System.Collections.Generic;
+    using Services;
+    using 록;
 
     internal static class AlertNotificationHelper
     {
@@ -72,8 +74,8 @@ namespace ServerMonitoring.Common
                     context.AlertWarning.Attach(alertWarning);
                     context.Entry(alertWarning).State = System.Data.Entity.EntityState.Modified;
                     //Add to history
-                    var severName = ServersHelper.GetServer(serverId);
-                    var alertName = GetAlertTypeTranslated(alert, ServersHelper.GetAlertType((int)alert.Type));
+                    var severName = DatabaseService.GetServer(serverId);
+                    var alertName = GetAlertTypeTranslated(alert, DatabaseService.GetAlertType((int)alert.Type));
                     var history = new AlertHistory
                     {
                         AlertBegin = DateTime.UtcNow,
@@ -108,11 +110,11 @@ namespace ServerMonitoring.Common
                     // SMS needs both the per-alert flag and a global SMS configuration.
                     if (alert.IsSmsEnabled && SettingsHelper.IsSmsConfigured)
                     {
-                        Sms smsSettings = SmsHelper.GetSmsSettings(AppSettingEnum.TwilioSettings);
+                        TwilioSmsSettings smsSettings = SmsHelper.GetSmsSettings(AppSettingEnum.TwilioSettings);
                         Log.Debug(Messages.SendingSmsTo + smsSettings.RecipientPhoneNumber);
                         try
                         {
-                            if (!SmsHelper.SendSms(smsSettings, alertMessage, out var error))
+                            if (!TwilioSms.SendSms(smsSettings, alertMessage, out var error))
                             {
                                 Log.Error(Messages.ErrorSendingSmsTo + smsSettings.RecipientPhoneNumber + Settings.Default.Space + error);
                             }
@@ -123,7 +125,7 @@ namespace ServerMonitoring.Common
                     }
                     if (sendTeamsNotification && alert.IsTeamsEnabled)
                     {
-                        TeamsHelper.SendMessageTeams(alertMessage, string.Empty, urlTeams, Messages.TeamsAlertStarts);
+                        TeamsNotification.PostToTeamsChannelPowerAutomate(urlTeams, Messages.TeamsAlertStarts, alertMessage, string.Empty);
                     }
                 }
                 return;
@@ -151,7 +153,7 @@ namespace ServerMonitoring.Common
                     context.SaveChanges();
 
                     //Send email
-                    var severName = ServersHelper.GetServer(serverId);
+                    var severName = DatabaseService.GetServer(serverId);
                     var serverInfo = !string.IsNullOrEmpty(severName.Alias) ? severName.Alias + Lang.LeftQuotationMark + severName.Name + Lang.RightQuotationMark : severName.Name;
                     string subject = Lang.Translate(Messages.ResourceFileName, Messages.AlertHasBeenSolved) + Lang.Space + GetBodyMessage(alert, serverInfo);
                     string footerMessageHtml = GetFooterMessage();
@@ -162,11 +164,11 @@ namespace ServerMonitoring.Common
 
                     if (alert.IsSmsEnabled && SettingsHelper.IsSmsConfigured)
                     {
-                        Sms smsSettings = SmsHelper.GetSmsSettings(AppSettingEnum.TwilioSettings);
+                        TwilioSmsSettings smsSettings = SmsHelper.GetSmsSettings(AppSettingEnum.TwilioSettings);
                         Log.Debug(Messages.SendingSmsTo + smsSettings.RecipientPhoneNumber);
                         try
                         {
-                            if (!SmsHelper.SendSms(smsSettings, subject + footerMessageHtml, out var error))
+                            if (!TwilioSms.SendSms(smsSettings, subject + footerMessageHtml, out var error))
                             {
                                 Log.Error(Messages.ErrorSendingSmsTo + smsSettings.RecipientPhoneNumber + Settings.Default.Space + error);
                             }
@@ -180,7 +182,7 @@ namespace ServerMonitoring.Common
                     {
                         // Resolution messages go to the recovered-alerts Teams URL when it is
                         // configured, and otherwise to the main URL.
-                        TeamsHelper.SendMessageTeams(subject, string.Empty, !string.IsNullOrEmpty(urlTeamsRecovered) ? urlTeamsRecovered : urlTeams, Messages.TeamsAlertSolved);
+                        TeamsNotification.PostToTeamsChannelPowerAutomate(!string.IsNullOrEmpty(urlTeamsRecovered) ? urlTeamsRecovered : urlTeams, Messages.TeamsAlertSolved, subject, string.Empty);
                     }
                 }
             }
@@ -193,12 +195,12 @@ namespace ServerMonitoring.Common
         /// </summary>
         internal static void SendMemoryAlertNotification(short serverId, PerformanceMeasure performanceMeasure)
         {
-            var alerts = ServersHelper.GetAlertsFromServer(serverId, AlertTypeEnum.Memory);
+            var alerts = DatabaseService.GetServerAlerts(serverId, AlertTypeEnum.Memory);
             if (!alerts.Any())
             {
                 return;
             }
-            using var context = new ServerMonitoringEntities(ServersHelper.EntityConnectionString);
+            using var context = new ServerMonitoringEntities(DatabaseService.EntityConnectionString);
             foreach (var alert in alerts)
             {
                 // ThresholdOrder selects the direction of the comparison. In
@@ -216,12 +218,12 @@ namespace ServerMonitoring.Common
 
         internal static void SendCpuUsageAlertNotification(short serverId, PerformanceMeasure performanceMeasure)
         {
-            var alerts = ServersHelper.GetAlertsFromServer(serverId, AlertTypeEnum.Cpu);
+            var alerts = DatabaseService.GetServerAlerts(serverId, AlertTypeEnum.Cpu);
             if (!alerts.Any())
             {
                 return;
             }
-            using var context = new ServerMonitoringEntities(ServersHelper.EntityConnectionString);
+            using var context = new ServerMonitoringEntities(DatabaseService.EntityConnectionString);
             foreach (var alert in alerts)
             {
                 var isThresholdCrossed = Utils.DoesCrossThreshold(performanceMeasure.Cpu, alert.Threshold, alert.ThresholdOrder);
@@ -237,12 +239,12 @@ namespace ServerMonitoring.Common
 
         internal static void SendDiskReadUsageAlertNotification(short serverId, PerformanceMeasure performanceMeasure)
         {
-            var alerts = ServersHelper.GetAlertsFromServer(serverId, AlertTypeEnum.DiskReadUsage);
+            var alerts = DatabaseService.GetServerAlerts(serverId, AlertTypeEnum.DiskReadUsage);
             if (!alerts.Any())
             {
                 return;
             }
-            using var context = new ServerMonitoringEntities(ServersHelper.EntityConnectionString);
+            using var context = new ServerMonitoringEntities(DatabaseService.EntityConnectionString);
             foreach (var alert in alerts)
             {
                 var isThresholdCrossed = Utils.DoesCrossThreshold(performanceMeasure.DiskReadUsage, alert.Threshold, alert.ThresholdOrder);
@@ -255,12 +257,12 @@ namespace ServerMonitoring.Common
 
         internal static void SendDiskWriteUsageAlertNotification(short serverId, PerformanceMeasure performanceMeasure)
         {
-            var alerts = ServersHelper.GetAlertsFromServer(serverId, AlertTypeEnum.DiskWriteUsage);
+            var alerts = DatabaseService.GetServerAlerts(serverId, AlertTypeEnum.DiskWriteUsage);
             if (!alerts.Any())
             {
                 return;
             }
-            using var context = new ServerMonitoringEntities(ServersHelper.EntityConnectionString);
+            using var context = new ServerMonitoringEntities(DatabaseService.EntityConnectionString);
             foreach (var alert in alerts)
             {
                 var isThresholdCrossed = Utils.DoesCrossThreshold(performanceMeasure.DiskWriteUsage, alert.Threshold, alert.ThresholdOrder);
@@ -275,12 +277,12 @@ namespace ServerMonitoring.Common
 
         internal static void SendNetWorkUsageInAlertNotification(short serverId, NetworkUsageDto performanceMeasure)
         {
-            var alerts = ServersHelper.GetAlertsFromServer(serverId, AlertTypeEnum.NetWorkUsageIn);
+            var alerts = DatabaseService.GetServerAlerts(serverId, AlertTypeEnum.NetWorkUsageIn);
             if (!alerts.Any())
             {
                 return;
             }
-            using var context = new ServerMonitoringEntities(ServersHelper.EntityConnectionString);
+            using var context = new ServerMonitoringEntities(DatabaseService.EntityConnectionString);
             foreach (var alert in alerts)
             {
                 var isThresholdCrossed = Utils.DoesCrossThreshold(performanceMeasure.ReceivedBytes, alert.Threshold, alert.ThresholdOrder);
@@ -294,12 +296,12 @@ namespace ServerMonitoring.Common
 
         internal static void SendNetWorkUsageOutAlertNotification(short serverId, NetworkUsageDto performanceMeasure)
         {
-            var alerts = ServersHelper.GetAlertsFromServer(serverId, AlertTypeEnum.NetWorkUsageOut);
+            var alerts = DatabaseService.GetServerAlerts(serverId, AlertTypeEnum.NetWorkUsageOut);
             if (!alerts.Any())
             {
                 return;
             }
-            using var context = new ServerMonitoringEntities(ServersHelper.EntityConnectionString);
+            using var context = new ServerMonitoringEntities(DatabaseService.EntityConnectionString);
             foreach (var alert in alerts)
             {
                 var isThresholdCrossed = Utils.DoesCrossThreshold(performanceMeasure.SentBytes, alert.Threshold, alert.ThresholdOrder);
@@ -317,12 +319,12 @@ namespace ServerMonitoring.Common
         /// </summary>
         internal static void SendDiskUsedPercentAlertNotification(short serverId, List<DiskUsage> diskUsage)
         {
-            var alerts = ServersHelper.GetAlertsFromServer(serverId, AlertTypeEnum.DiskUsedSpace);
+            var alerts = DatabaseService.GetServerAlerts(serverId, AlertTypeEnum.DiskUsedSpace);
             if (!alerts.Any())
             {
                 return;
             }
-            using var context = new ServerMonitoringEntities(ServersHelper.EntityConnectionString);
+            using var context = new ServerMonitoringEntities(DatabaseService.EntityConnectionString);
             foreach (var alert in alerts)
             {
                 bool isThresholdCrossed = false;
@@ -340,12 +342,12 @@ namespace ServerMonitoring.Common
 
         internal static void SendActiveUsersAlertNotification(short serverId, int activeUsers)
         {
-            var alerts = ServersHelper.GetAlertsFromServer(serverId, AlertTypeEnum.ActiveUsers);
+            var alerts = DatabaseService.GetServerAlerts(serverId, AlertTypeEnum.ActiveUsers);
             if (!alerts.Any())
             {
                 return;
             }
-            using var context = new ServerMonitoringEntities(ServersHelper.EntityConnectionString);
+            using var context = new ServerMonitoringEntities(DatabaseService.EntityConnectionString);
             foreach (var alert in alerts)
             {
                 var isThresholdCrossed = Utils.DoesCrossThreshold(activeUsers, alert.Threshold, alert.ThresholdOrder);
@@ -358,12 +360,12 @@ namespace ServerMonitoring.Common
         /// </summary>
         internal static void SendServerPingTimeAlertNotification(short serverId, double pingTime)
         {
-            var alerts = ServersHelper.GetAlertsFromServer(serverId, AlertTypeEnum.ServerDownTime);
+            var alerts = DatabaseService.GetServerAlerts(serverId, AlertTypeEnum.ServerDownTime);
             if (!alerts.Any())
             {
                 return;
             }
-            using var context = new ServerMonitoringEntities(ServersHelper.EntityConnectionString);
+            using var context = new ServerMonitoringEntities(DatabaseService.EntityConnectionString);
             foreach (var alert in alerts)
             {
                 var isThresholdCrossed = Utils.DoesCrossThreshold(pingTime, alert.Threshold, alert.ThresholdOrder);
@@ -380,12 +382,12 @@ namespace ServerMonitoring.Common
         /// </summary>
         internal static void SendWebsiteDownTimeAlertNotification(int websiteId, double downTime)
         {
-            var alerts = ServersHelper.GetAlertsFromWebsite(websiteId, AlertTypeEnum.WebsiteDownTime);
+            var alerts = DatabaseService.GetWebsiteAlerts(websiteId, AlertTypeEnum.WebsiteDownTime);
             if (!alerts.Any())
             {
                 return;
             }
-            using var context = new ServerMonitoringEntities(ServersHelper.EntityConnectionString);
+            using var context = new ServerMonitoringEntities(DatabaseService.EntityConnectionString);
             foreach (var alert in alerts)
             {
                 var isThresholdCrossed = Utils.DoesCrossThreshold(downTime, alert.Threshold, alert.ThresholdOrder);
@@ -396,12 +398,12 @@ namespace ServerMonitoring.Common
 
         internal static void SendWebsiteResponseTimeAlertNotification(int websiteId, int responseTime)
         {
-            var alerts = ServersHelper.GetAlertsFromWebsite(websiteId, AlertTypeEnum.WebsiteResponseTime);
+            var alerts = DatabaseService.GetWebsiteAlerts(websiteId, AlertTypeEnum.WebsiteResponseTime);
             if (!alerts.Any())
             {
                 return;
             }
-            using var context = new ServerMonitoringEntities(ServersHelper.EntityConnectionString);
+            using var context = new ServerMonitoringEntities(DatabaseService.EntityConnectionString);
             foreach (var alert in alerts)
             {
                 var isThresholdCrossed = Utils.DoesCrossThreshold(responseTime, alert.Threshold, alert.ThresholdOrder);
@@ -576,13 +578,13 @@ namespace ServerMonitoring.Common
                 if (alertWarning != null && DateTime.UtcNow - alertWarning.FirstWarningDate > TimeSpan.FromMinutes((double)alert.MinutesBeforeFiring!) && alertHistory == null)
                 {
                     alertWarning.FiringDate = DateTime.UtcNow;
-                    var website = ServersHelper.GetWebsite(websiteId);
+                    var website = DatabaseService.GetWebsite(websiteId);
 
                     var history = new WebsiteAlertHistory
                     {
                         AlertBegin = DateTime.UtcNow,
                         AlertId = alert.Id,
-                        AlertName = GetAlertTypeTranslated(alert, ServersHelper.GetAlertType((int)alert.Type)),
+                        AlertName = GetAlertTypeTranslated(alert, DatabaseService.GetAlertType((int)alert.Type)),
                         AlertTypeId = alert.Type,
                         WebsiteId = websiteId,
                         WebsiteName = website.Name
@@ -599,11 +601,11 @@ namespace ServerMonitoring.Common
 
                     if (alert.IsSmsEnabled && SettingsHelper.IsSmsConfigured)
                     {
-                        Sms smsSettings = SmsHelper.GetSmsSettings(AppSettingEnum.TwilioSettings);
+                        TwilioSmsSettings smsSettings = SmsHelper.GetSmsSettings(AppSettingEnum.TwilioSettings);
                         Log.Debug(Messages.SendingSmsTo + smsSettings.RecipientPhoneNumber);
                         try
                         {
-                            if (!SmsHelper.SendSms(smsSettings, subject ?? string.Empty, out var error))
+                            if (!TwilioSms.SendSms(smsSettings, subject ?? string.Empty, out var error))
                             {
                                 Log.Error(Messages.ErrorSendingSmsTo + smsSettings.RecipientPhoneNumber + Settings.Default.Space + error);
                             }
@@ -615,7 +617,7 @@ namespace ServerMonitoring.Common
 
                     if (sendTeamsNotification && alert.IsTeamsEnabled)
                     {
-                        TeamsHelper.SendMessageTeams(subject, string.Empty, urlTeams, Messages.TeamsAlertStarts);
+                        TeamsNotification.PostToTeamsChannelPowerAutomate(urlTeams, Messages.TeamsAlertStarts, subject, string.Empty);
                     }
                 }
                 return;
@@ -640,7 +642,7 @@ namespace ServerMonitoring.Common
                     context.Entry(alertHistory).State = System.Data.Entity.EntityState.Modified;
                     context.SaveChanges();
                     //Send email
-                    var severName = ServersHelper.GetWebsite(websiteId);
+                    var severName = DatabaseService.GetWebsite(websiteId);
                     string subject = Lang.Translate(Messages.ResourceFileName, Messages.AlertHasBeenSolved) + GetBodyMessage(alert, severName.Name);
                     string footerMessageHtml = GetFooterMessage();
                     if (!string.IsNullOrEmpty(alert.Email) && alert.IsEmailEnabled)
@@ -650,11 +652,11 @@ namespace ServerMonitoring.Common
 
                     if (alert.IsSmsEnabled && SettingsHelper.IsSmsConfigured)
                     {
-                        Sms smsSettings = SmsHelper.GetSmsSettings(AppSettingEnum.TwilioSettings);
+                        TwilioSmsSettings smsSettings = SmsHelper.GetSmsSettings(AppSettingEnum.TwilioSettings);
                         Log.Debug(Messages.SendingSmsTo + smsSettings.RecipientPhoneNumber);
                         try
                         {
-                            if (!SmsHelper.SendSms(smsSettings, subject ?? string.Empty, out var error))
+                            if (!TwilioSms.SendSms(smsSettings, subject ?? string.Empty, out var error))
                             {
                                 Log.Error(Messages.ErrorSendingSmsTo + smsSettings.RecipientPhoneNumber + Settings.Default.Space + error);
                             }
@@ -666,7 +668,7 @@ namespace ServerMonitoring.Common
 
                     if (sendTeamsNotification && alert.IsTeamsEnabled)
                     {
-                        TeamsHelper.SendMessageTeams(subject, string.Empty, urlTeams, Messages.TeamsAlertSolved);
+                        TeamsNotification.PostToTeamsChannelPowerAutomate(urlTeams, Messages.TeamsAlertSolved, subject, string.Empty);
                     }
                 }
             }

@@ -141,9 +141,9 @@ namespace ServerMonitoring.Common
         }
 
         /// <summary>
-        /// Built once during static initialisation from 뢂.InstallPath. Load and Save fall back to
+        /// Built once during static initialisation from DBInstallationFacad.InstallPath. Load and Save fall back to
         /// it when given an empty path.
         /// </summary>
-        public static string DefaultFilePath = Path.Combine(global::록.뢂.InstallPath, b.z.롿뢀());
+        public static string DefaultFilePath = Path.Combine(Facades.DBInstallationFacad.InstallPath, b.z.롿뢀());
     }
 }

@@ -12,6 +12,7 @@ using ICSharpCode;
 using ICSharpCode.SharpZipLib.Zip;
 using System.Security.Cryptography;
 using Microsoft.Win32;
+using ServerMonitoring.Common.Interop;
 
 namespace ServerMonitoring.Common
 {

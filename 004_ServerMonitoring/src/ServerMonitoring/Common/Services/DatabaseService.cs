@@ -9,13 +9,9 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.Caching;
 using ServerMonitoring.Common.Entities.DataModels;
-using ServerMonitoring.Common.Enums;
 using ServerMonitoring.Common.Facades;
 using ServerMonitoring.Common.Models;
-using ServerMonitoring.Common.Utils;
 using log4net;
-using ServerMonitoring.Common.Factory;
-using ServerMonitoring.Common.Processor;
 using Z.EntityFramework.Plus;
 using AlertType = ServerMonitoring.Common.Entities.DataModels.AlertType;
 using Process = ServerMonitoring.Common.Entities.DataModels.Process;
@@ -557,7 +553,7 @@ namespace ServerMonitoring.Common.Services {
       var alert = new Alert
                   {
                       MinutesBeforeFiring = 5,
-                      Type = (Int32)AlertTypeEnum.ServerRamUsage,
+                      Type = (Int32)AlertTypeEnum.Memory,
                       Threshold = 50.0,
                       ThresholdOrder = false,
                       IsEmailEnabled = true
@@ -566,7 +562,7 @@ namespace ServerMonitoring.Common.Services {
       var alert1 = new Alert
                    {
                        MinutesBeforeFiring = 5,
-                       Type = (Int32)AlertTypeEnum.ServerCpuUsage,
+                       Type = (Int32)AlertTypeEnum.Cpu,
                        Threshold = 50.0,
                        ThresholdOrder = false,
                        IsEmailEnabled = true
@@ -575,7 +571,7 @@ namespace ServerMonitoring.Common.Services {
       var alert2 = new Alert
                    {
                        MinutesBeforeFiring = 5,
-                       Type = (Int32)AlertTypeEnum.ServerRamAvailable,
+                       Type = (Int32)AlertTypeEnum.Memory,
                        Threshold = 80.0,
                        ThresholdOrder = false,
                        IsEmailEnabled = true
@@ -584,7 +580,7 @@ namespace ServerMonitoring.Common.Services {
       var alert3 = new Alert
                    {
                        MinutesBeforeFiring = 5,
-                       Type = (Int32)AlertTypeEnum.ServerNetworkUsage,
+                       Type = (Int32)AlertTypeEnum.NetWorkUsageOut,
                        Threshold = 80.0,
                        ThresholdOrder = false,
                        IsEmailEnabled = true
@@ -593,7 +589,7 @@ namespace ServerMonitoring.Common.Services {
       var alert4 = new Alert
                    {
                        MinutesBeforeFiring = 1,
-                       Type = (Int32)AlertTypeEnum.ServerUptime,
+                       Type = (Int32)AlertTypeEnum.ServerDownTime,
                        Threshold = 90.0,
                        ThresholdOrder = false,
                        IsEmailEnabled = true
@@ -625,7 +621,7 @@ namespace ServerMonitoring.Common.Services {
       var alert = new Alert
                   {
                       MinutesBeforeFiring = 1,
-                      Type = (Int32)AlertTypeEnum.WebsiteUptime,
+                      Type = (Int32)AlertTypeEnum.WebsiteDownTime,
                       Threshold = 10.0,
                       ThresholdOrder = false,
                       IsEmailEnabled = true
@@ -634,7 +630,7 @@ namespace ServerMonitoring.Common.Services {
       var alert1 = new Alert
                    {
                        MinutesBeforeFiring = 5,
-                       Type = (Int32)AlertTypeEnum.WebsiteResponseTimeAverage,
+                       Type = (Int32)AlertTypeEnum.WebsiteResponseTime,
                        Threshold = 500.0,
                        ThresholdOrder = false,
                        IsEmailEnabled = true

@@ -1,0 +1,69 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Text;
+using ServerMonitoring.Common.Facades;
+
+namespace 록
+{
+    /// <summary>
+    /// The product's settings file, settings.ini in the install folder: "[section]" lines, then
+    /// "key=value" lines; lines starting with ';' are comments. 록() loads it, dh[section][key]
+    /// holds the values (null for a missing key), 뢬() saves it.
+    /// </summary>
+    internal sealed class 롖
+    {
+        internal static string FilePath => Path.Combine(DBInstallationFacad.InstallPath, "settings.ini");
+
+        internal readonly Sections dh = new Sections();
+
+        internal static 롖 록()
+        {
+            var file = new 롖();
+            string section = string.Empty;
+            foreach (string raw in File.Exists(FilePath) ? File.ReadAllLines(FilePath) : new string[0])
+            {
+                string line = raw.Trim();
+                int separator = line.IndexOf('=');
+                if (line.StartsWith("[") && line.EndsWith("]"))
+                {
+                    section = line.Substring(1, line.Length - 2);
+                }
+                else if (separator > 0 && !line.StartsWith(";"))
+                {
+                    file.dh[section][line.Substring(0, separator).Trim()] = line.Substring(separator + 1).Trim();
+                }
+            }
+
+            return file;
+        }
+
+        internal void 뢬()
+        {
+            var text = new StringBuilder();
+            foreach (KeyValuePair<string, Section> section in dh)
+            {
+                text.AppendLine("[" + section.Key + "]");
+                foreach (KeyValuePair<string, string> setting in section.Value)
+                {
+                    text.AppendLine(setting.Key + "=" + setting.Value);
+                }
+            }
+
+            File.WriteAllText(FilePath, text.ToString());
+        }
+
+        internal sealed class Sections : Dictionary<string, Section>
+        {
+            public new Section this[string name] => TryGetValue(name, out Section section) ? section : base[name] = new Section();
+        }
+
+        internal sealed class Section : Dictionary<string, string>
+        {
+            public new string this[string key]
+            {
+                get => TryGetValue(key, out string value) ? value : null;
+                set => base[key] = value;
+            }
+        }
+    }
+}
