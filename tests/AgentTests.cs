@@ -60,16 +60,18 @@ public class AgentTests : IDisposable
         try
         {
             using var broker = new RecordingListener(7778) { Answer = _ => (500, "") };
-            var agentDll = Path.Combine(AppContext.BaseDirectory, "ServerMonitoringAgent.dll");
-            var start = new ProcessStartInfo("dotnet", $"\"{agentDll}\"") { WorkingDirectory = folder, RedirectStandardOutput = true };
+            // The agent runs on the tests' runtime files, which name the framework that serves its
+            // hosting packages.
+            string File(string name) => Path.Combine(AppContext.BaseDirectory, name);
+            var start = new ProcessStartInfo("dotnet", $"exec --runtimeconfig \"{File("ServerMonitoring.Tests.runtimeconfig.json")}\" --depsfile \"{File("ServerMonitoring.Tests.deps.json")}\" \"{File("ServerMonitoringAgent.dll")}\"") { WorkingDirectory = folder, RedirectStandardOutput = true };
             using var process = Process.Start(start)!;
             process.StandardOutput.ReadToEnd();
             Assert.True(process.WaitForExit(60000));
 
             Assert.Equal(255, process.ExitCode);
             Assert.Equal("/api/Join/Join/", Assert.Single(broker.Requests).Path);
-            Assert.False(File.Exists(Path.Combine(folder, AgentConfig.FileName)));
-            Assert.False(File.Exists(Path.Combine(folder, CertificateManager.FileName)));
+            Assert.False(System.IO.File.Exists(Path.Combine(folder, AgentConfig.FileName)));
+            Assert.False(System.IO.File.Exists(Path.Combine(folder, CertificateManager.FileName)));
         }
         finally
         {
@@ -88,8 +90,8 @@ public class AgentTests : IDisposable
 
         var message = JsonConvert.DeserializeObject<SignedMessage>(Assert.Single(broker.Requests).Body);
         using var publicOnly = System.Security.Cryptography.X509Certificates.X509CertificateLoader.LoadCertificate(CertificateManager.Certificate.RawData);
-        Assert.True(new Signing(publicOnly, message.Message).VerifySignature(message.Signature));
-        Assert.False(new Signing(publicOnly, message.Message.Replace("12.5", "13.5")).VerifySignature(message.Signature));
+        Assert.True(new Signing(publicOnly, message.Message).Verify(message.Signature));
+        Assert.False(new Signing(publicOnly, message.Message.Replace("12.5", "13.5")).Verify(message.Signature));
     }
 
     [Fact]

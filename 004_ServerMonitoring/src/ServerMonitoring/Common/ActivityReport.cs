@@ -45,13 +45,13 @@ namespace ServerMonitoring.Common
             // after each call.
             using (var rsa = certificate.GetRSAPrivateKey())
             {
-                // Uses SHA-1 with PKCS#1 v1.5 padding. VerifySignature must use the same hash and
+                // Uses SHA-1 with PKCS#1 v1.5 padding. Verify must use the same hash and
                 // padding, or every check fails.
                 return Convert.ToBase64String(rsa.SignData(messageBytes, HashAlgorithmName.SHA1, RSASignaturePadding.Pkcs1));
             }
         }
 
-        internal bool VerifySignature(string signature)
+        internal bool Verify(string signature)
         {
             // Input that is not Base64 throws a FormatException here, before any key is touched.
             byte[] signatureBytes = Convert.FromBase64String(signature);
