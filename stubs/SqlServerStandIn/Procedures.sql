@@ -1,0 +1,2 @@
+-- Stored procedures of the stand-in SQL Server, in SQLite's SQL: each starts at a line
+-- "-- PROCEDURE <name>" and runs with the parameters that its caller names (@BeginDate, …).
