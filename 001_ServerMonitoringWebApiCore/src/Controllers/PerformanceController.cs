@@ -13,6 +13,8 @@ using Newtonsoft.Json;
 
 using ServerMonitoring.Common;
 using ServerMonitoring.Common.Entities.DataModels;
+using ServerMonitoring.Common.Services;
+using ServerMonitoring.WebApiCore.Services;
 using System.Data.Entity.Infrastructure;
 
 namespace ServerMonitoring.WebApiCore.Controllers;
@@ -36,7 +38,7 @@ public class PerformanceController : Controller
             }
             // WARNING : WE SUPPOSE here that all measures are for same server id
             var firstmeasure = measure[0];
-            var agent = Server.ReadByUniqueId(firstmeasure.ServerId);
+            var agent = DatabaseService.GetServer(firstmeasure.ServerId);
             if (agent == null)
             {
                 log.Error("Failed to find agent with unique id: " + firstmeasure.ServerId);
@@ -64,7 +66,7 @@ public class PerformanceController : Controller
                 return Conflict(); // status 409 CONFLICT
             }
             agent.LastRequest = requestReceived;
-            using (ServerMonitoringEntities db = new ServerMonitoringEntities(Server.EntityConnectionString))
+            using (ServerMonitoringEntities db = new ServerMonitoringEntities(DatabaseService.EntityConnectionString))
             {
                 db.SingleUpdate(agent);
                 db.SaveChanges();
@@ -80,10 +82,10 @@ public class PerformanceController : Controller
                 db.SaveChanges();
             }
 
-            Server.RecordCpuMeasure(firstmeasure.ServerId, firstmeasure);
-            Server.RecordMemoryMeasure(firstmeasure.ServerId, firstmeasure);
-            Server.RecordDiskReadUsageMeasure(firstmeasure.ServerId, firstmeasure);
-            Server.RecordDiskWriteUsageMeasure(firstmeasure.ServerId, firstmeasure);
+            AlertNotificationHelper.SendCpuUsageAlertNotification(firstmeasure.ServerId, firstmeasure);
+            AlertNotificationHelper.SendMemoryAlertNotification(firstmeasure.ServerId, firstmeasure);
+            AlertNotificationHelper.SendDiskReadUsageAlertNotification(firstmeasure.ServerId, firstmeasure);
+            AlertNotificationHelper.SendDiskWriteUsageAlertNotification(firstmeasure.ServerId, firstmeasure);
             return Ok();
         }
         catch (DbUpdateException ex)
@@ -94,7 +96,7 @@ public class PerformanceController : Controller
                 if (sqlException.Number == 1105 /*Could not allocate space*/)
                 {
                     log.Error("Db seems to be full ; trying to launch ServerMonitoring.Service if not up", sqlException);
-                    var serviceName = $"{Server.ServiceName}-Service";
+                    var serviceName = $"{Config.ServiceName}-Service";
                     Common.Utils.RestartService(serviceName);
                 }
                 else
@@ -124,7 +126,7 @@ public class PerformanceController : Controller
             var messageTuple = JsonConvert.DeserializeObject<(short Id, List<DiskUsageMeasure> Measures)>(request.Message);
             List<DiskUsageMeasure> measures = messageTuple.Measures;
             short serverId = messageTuple.Id;
-            var agent = Server.ReadByUniqueId(serverId);
+            var agent = DatabaseService.GetServer(serverId);
             if (agent == null)
             {
                 log.Error("Failed to find agent with unique id: " + serverId);
@@ -156,11 +158,11 @@ public class PerformanceController : Controller
                     });
                 }
             }
-            using (ServerMonitoringEntities db = new ServerMonitoringEntities(Server.EntityConnectionString))
+            using (ServerMonitoringEntities db = new ServerMonitoringEntities(DatabaseService.EntityConnectionString))
             {
                 db.DiskUsage.AddRange(diskUsage);
                 db.SaveChanges();
-                Server.RecordDiskUsageMeasure(serverId, diskUsage);
+                AlertNotificationHelper.SendDiskUsedPercentAlertNotification(serverId, diskUsage);
             }
             return Ok();
         }

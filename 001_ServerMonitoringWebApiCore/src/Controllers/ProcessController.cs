@@ -10,6 +10,7 @@ using ServerMonitoring.Common;
 using ServerMonitoring.Common.Entities.DataModels;
 using System.Data.Entity;
 using ServerMonitoring.Common.Models;
+using ServerMonitoring.Common.Services;
 using System.Data.Entity.Validation;
 
 namespace ServerMonitoring.WebApiCore.Controllers;
@@ -22,7 +23,7 @@ public class ProcessController : Controller
     [HttpGet]
     public IEnumerable<ProcessDto> GetProcesses()
     {
-        using (ServerMonitoringEntities db = new ServerMonitoringEntities(Server.EntityConnectionString))
+        using (ServerMonitoringEntities db = new ServerMonitoringEntities(DatabaseService.EntityConnectionString))
         {
             return db.Process.AsNoTracking().ToList().Select(a => new ProcessDto()
             {
@@ -35,7 +36,7 @@ public class ProcessController : Controller
     [HttpGet]
     public IEnumerable<string> GetBlacklistedProcesses()
     {
-        using (ServerMonitoringEntities db = new ServerMonitoringEntities(Server.EntityConnectionString))
+        using (ServerMonitoringEntities db = new ServerMonitoringEntities(DatabaseService.EntityConnectionString))
         {
             return db.Process.AsNoTracking().ToList().Where(a => a.IsBlacklisted).Select(a => a.Name).ToList();
         }
@@ -47,7 +48,7 @@ public class ProcessController : Controller
         var processDto = JsonConvert.DeserializeObject<ProcessDto>(request.Message);
         try
         {
-            using (ServerMonitoringEntities db = new ServerMonitoringEntities(Server.EntityConnectionString))
+            using (ServerMonitoringEntities db = new ServerMonitoringEntities(DatabaseService.EntityConnectionString))
             {
                 var server = db.Server.AsNoTracking().FirstOrDefault(a => a.Id == processDto.Id);
                 var process = db.Process.AsNoTracking().SingleOrDefault(p => p.Name.Equals(processDto.Name) && (p.DisplayName ?? "").Equals(processDto.DisplayName ?? ""));
@@ -58,8 +59,8 @@ public class ProcessController : Controller
                 bool isProcessBlacklisted = false;
                 try
                 {
-                    var advisedBlacklistedProcessList = File.ReadAllLines("..\\AdvisedBlacklistedProcesses.ini").ToList();
-                    advisedBlacklistedProcessList.AddRange(File.ReadAllLines("..\\AdvisedLinuxBlacklistedProcesses.ini").ToList());
+                    var advisedBlacklistedProcessList = System.IO.File.ReadAllLines(Path.Combine(AppContext.BaseDirectory, "..", "AdvisedBlacklistedProcesses.ini")).ToList();
+                    advisedBlacklistedProcessList.AddRange(System.IO.File.ReadAllLines(Path.Combine(AppContext.BaseDirectory, "..", "AdvisedLinuxBlacklistedProcesses.ini")).ToList());
                     isProcessBlacklisted = advisedBlacklistedProcessList.Contains(processDto.Name) || advisedBlacklistedProcessList.Any(a => a.EndsWith("*") && processDto.Name.StartsWith(a[..(a.Length-1)]));
                 }
                 catch (Exception ex)
@@ -104,7 +105,7 @@ public class ProcessController : Controller
         {
             DateTime requestReceived = DateTime.UtcNow;
             UseOfProcessDto useProcess = JsonConvert.DeserializeObject<UseOfProcessDto>(request.Message);
-            var server = Server.ReadByUniqueId(useProcess.ServerId);
+            var server = DatabaseService.GetServer(useProcess.ServerId);
             if (server == null)
             {
                 log.Error("Failed to find agent with unique id: " + useProcess.ServerId);
@@ -134,7 +135,7 @@ public class ProcessController : Controller
                 }
             }
             server.LastRequest = requestReceived;
-            using (ServerMonitoringEntities db = new ServerMonitoringEntities(Server.EntityConnectionString))
+            using (ServerMonitoringEntities db = new ServerMonitoringEntities(DatabaseService.EntityConnectionString))
             {
                 db.SingleUpdate(server);
                 db.UseOfProcess.Add(new Common.Entities.DataModels.UseOfProcess()
@@ -172,7 +173,7 @@ public class ProcessController : Controller
             {
                 return Ok();
             }
-            var server = Server.ReadByUniqueId(useProcesses[0].ServerId);
+            var server = DatabaseService.GetServer(useProcesses[0].ServerId);
             if (server == null)
             {
                 log.Error("Failed to find agent with unique id: " + useProcesses[0].ServerId);
@@ -203,7 +204,7 @@ public class ProcessController : Controller
                 }
             }
             server.LastRequest = requestReceived;
-            using (ServerMonitoringEntities db = new ServerMonitoringEntities(Server.EntityConnectionString))
+            using (ServerMonitoringEntities db = new ServerMonitoringEntities(DatabaseService.EntityConnectionString))
             {
                 db.SingleUpdate(server);
                 db.UseOfProcess.AddRange(useProcesses.Select(a => new Common.Entities.DataModels.UseOfProcess()

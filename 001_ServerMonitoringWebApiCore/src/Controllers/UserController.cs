@@ -7,6 +7,7 @@ using Microsoft.AspNetCore.Mvc;
 using Newtonsoft.Json;
 using ServerMonitoring.Common;
 using ServerMonitoring.Common.Entities.DataModels;
+using ServerMonitoring.Common.Services;
 
 namespace ServerMonitoring.WebApiCore.Controllers
 {
@@ -18,7 +19,7 @@ namespace ServerMonitoring.WebApiCore.Controllers
         [HttpGet]
         public IEnumerable<SrvUser> GetUsers()
         {
-            using (var entities = new ServerMonitoringEntities(Config.EntityConnectionString))
+            using (var entities = new ServerMonitoringEntities(DatabaseService.EntityConnectionString))
             {
                 return entities.SrvUser
                     .AsNoTracking()
@@ -37,7 +38,7 @@ namespace ServerMonitoring.WebApiCore.Controllers
             try
             {
                 var userName = JsonConvert.DeserializeObject<string>(request.Message);
-                using (var _entities = new ServerMonitoringEntities(Config.EntityConnectionString))
+                using (var _entities = new ServerMonitoringEntities(DatabaseService.EntityConnectionString))
                 {
                     var user = _entities.SrvUser.AsNoTracking().SingleOrDefault(u => u.Name.Equals(userName));
                     if (user != null)
