@@ -16,10 +16,15 @@ public sealed class WebApi : IDisposable
     private readonly Process process;
     public HttpClient Client { get; }
 
-    public WebApi()
+    public WebApi() : this(RecordingListener.FreePort())
+    {
+    }
+
+    /// <summary>On a port of the caller's choice.</summary>
+    internal WebApi(int port)
     {
         Database.Clear();
-        var url = $"http://127.0.0.1:{RecordingListener.FreePort()}";
+        var url = $"http://127.0.0.1:{port}";
         var start = new ProcessStartInfo("dotnet", $"ServerMonitoring.WebApiCore.dll --urls {url}") { WorkingDirectory = AppContext.BaseDirectory, RedirectStandardOutput = true };
         start.Environment["Logging__LogLevel__Default"] = "Warning";
         process = Process.Start(start)!;

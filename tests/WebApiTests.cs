@@ -194,4 +194,35 @@ public class WebApiTests : IClassFixture<WebApi>
         var warned = db.AlertWarning.Select(w => w.AlertId).ToList().Select(a => (AlertTypeEnum)db.Alert.Find(a)!.Type!).OrderBy(t => t);
         Assert.Equal(new[] { AlertTypeEnum.NetWorkUsageOut, AlertTypeEnum.NetWorkUsageIn }, warned);
     }
+
+    [Fact]
+    public void InstallShInstallsTheAgentThatTheBrokerServes()
+    {
+        const string folder = "/usr/sbin/servermonitoringagent";
+        var download = Path.Combine(AppContext.BaseDirectory, "download");
+        var saved = Directory.Exists(folder) ? Directory.CreateTempSubdirectory("saved").FullName : null;
+        if (saved != null) CopyFolder(folder, saved);
+        var files = Directory.CreateTempSubdirectory("agentfiles").FullName;
+        File.WriteAllText(Path.Combine(files, "ServerMonitoringAgent.dll"), "agent");
+        System.Diagnostics.Process.Start("tar", $"-czf {download}/agent.tar.gz -C {files} .")!.WaitForExit();
+        try
+        {
+            using var broker = new WebApi(7778);
+            using var install = System.Diagnostics.Process.Start("bash", $"{download}/install.sh -s http://127.0.0.1")!;
+            install.WaitForExit();
+
+            Assert.Equal(0, install.ExitCode);
+            Assert.Equal("agent", File.ReadAllText(Path.Combine(folder, "ServerMonitoringAgent.dll")));
+            Assert.Equal("http://127.0.0.1", File.ReadAllText(Path.Combine(folder, "brokerInfos.txt")).Trim());
+            Assert.Equal(File.ReadAllText(Path.Combine(download, "version.txt")), File.ReadAllText(Path.Combine(folder, "version.txt")));
+        }
+        finally
+        {
+            File.Delete(Path.Combine(download, "agent.tar.gz"));
+            Directory.Delete(folder, true);
+            if (saved != null) CopyFolder(saved, folder);
+        }
+    }
+
+    private static void CopyFolder(string from, string to) => System.Diagnostics.Process.Start("cp", $"-a {from}/. {to}")!.WaitForExit();
 }
