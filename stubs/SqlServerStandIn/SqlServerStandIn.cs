@@ -134,7 +134,7 @@ namespace ServerMonitoring.Stubs.SqlServerStandIn
     {
         private static readonly Lazy<Dictionary<string, string>> Procedures = new Lazy<Dictionary<string, string>>(() =>
             Regex.Split(StandInConnection.Resource("Procedures.sql"), @"^-- PROCEDURE ", RegexOptions.Multiline).Skip(1)
-                .ToDictionary(block => block.Substring(0, block.IndexOfAny(new[] { '\r', '\n' })).Trim(), block => block, StringComparer.OrdinalIgnoreCase));
+                .ToDictionary(block => block.Substring(0, block.IndexOf('\n')).Trim(), block => block.Substring(block.IndexOf('\n')), StringComparer.OrdinalIgnoreCase));
 
         private CommandType commandType = CommandType.Text;
 
