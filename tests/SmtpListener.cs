@@ -64,11 +64,5 @@ public sealed class SmtpListener : IDisposable
         return parts[0].Contains("Content-Transfer-Encoding: base64") ? Encoding.UTF8.GetString(Convert.FromBase64String(parts[1].Replace("\n", ""))) : parts[1];
     }
 
-    /// <summary>Waits up to ten seconds for the count of messages.</summary>
-    public void WaitFor(int count)
-    {
-        for (int i = 0; i < 100 && Messages.Count < count; i++) Thread.Sleep(100);
-    }
-
     public void Dispose() => listener.Stop();
 }

@@ -4,7 +4,7 @@
 -- length of a time slice in minutes (60 when null), DateMode is a DateModeEnum value (Custom or
 -- null: BeginDate to EndDate). A session is one SessionId of one user on one server; the sessions
 -- of a server at one moment are those of its process sample at that date. Durations are text
--- "hh:mm:ss"; dates are UTC.
+-- "hh:mm:ss" (the stand-in's function DURATION(start, end)); dates are UTC.
 
 -- PROCEDURE ClearAllTables
 -- Empties the collected data and keeps the configuration.
@@ -175,9 +175,7 @@ ORDER BY [ServerName], u.[CpuUsage] DESC;
 -- Each session with its state, from its first to its last sample.
 SELECT ifnull(s.[Alias], s.[Name]) AS [ServerDisplayName], s.[Name] AS [ServerName], us.[Name] AS [Username], st.[StateName] AS [State],
        min(u.[Date]) AS [SessionStart], max(u.[Date]) AS [SessionEnd],
-       printf('%02d:%02d:%02d', CAST(round((julianday(max(u.[Date])) - julianday(min(u.[Date]))) * 86400) AS INTEGER) / 3600,
-              CAST(round((julianday(max(u.[Date])) - julianday(min(u.[Date]))) * 86400) AS INTEGER) % 3600 / 60,
-              CAST(round((julianday(max(u.[Date])) - julianday(min(u.[Date]))) * 86400) AS INTEGER) % 60) AS [SessionDuration]
+       DURATION(min(u.[Date]), max(u.[Date])) AS [SessionDuration]
 FROM [UseOfProcess] u
 JOIN [Server] s ON s.[Id] = u.[ServerId]
 JOIN [SrvUser] us ON us.[Id] = u.[UserId]
@@ -189,9 +187,7 @@ ORDER BY [ServerName], [Username], [SessionStart];
 -- PROCEDURE PS_GetUserAttendance
 -- Each user's time on each server each day, from the day's first to its last sample.
 SELECT s.[Name] AS [ServerName], ifnull(s.[Alias], s.[Name]) AS [ServerDisplayName], us.[Name] AS [Username], date(u.[Date]) AS [Date],
-       printf('%02d:%02d:%02d', CAST(round((julianday(max(u.[Date])) - julianday(min(u.[Date]))) * 86400) AS INTEGER) / 3600,
-              CAST(round((julianday(max(u.[Date])) - julianday(min(u.[Date]))) * 86400) AS INTEGER) % 3600 / 60,
-              CAST(round((julianday(max(u.[Date])) - julianday(min(u.[Date]))) * 86400) AS INTEGER) % 60) AS [SessionDuration]
+       DURATION(min(u.[Date]), max(u.[Date])) AS [SessionDuration]
 FROM [UseOfProcess] u
 JOIN [Server] s ON s.[Id] = u.[ServerId]
 JOIN [SrvUser] us ON us.[Id] = u.[UserId]
@@ -220,9 +216,7 @@ ORDER BY [TimeSlice], [ServerName], [Username], [ProcessName];
 -- UsageMinutes from its first to its last sample, UsageFormatted the same as "hh:mm:ss".
 SELECT pr.[Name] AS [Process], s.[Name] AS [ServerName], ifnull(s.[Alias], s.[Name]) AS [ServerDisplayName], us.[Name] AS [UserName],
        count(*) AS [NbOccurrences], round((julianday(max(u.[Date])) - julianday(min(u.[Date]))) * 1440, 2) AS [UsageMinutes],
-       printf('%02d:%02d:%02d', CAST(round((julianday(max(u.[Date])) - julianday(min(u.[Date]))) * 86400) AS INTEGER) / 3600,
-              CAST(round((julianday(max(u.[Date])) - julianday(min(u.[Date]))) * 86400) AS INTEGER) % 3600 / 60,
-              CAST(round((julianday(max(u.[Date])) - julianday(min(u.[Date]))) * 86400) AS INTEGER) % 60) AS [UsageFormatted]
+       DURATION(min(u.[Date]), max(u.[Date])) AS [UsageFormatted]
 FROM [UseOfProcess] u
 JOIN [Server] s ON s.[Id] = u.[ServerId]
 JOIN [Process] pr ON pr.[Id] = u.[ProcessId]

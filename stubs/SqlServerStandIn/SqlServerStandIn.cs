@@ -104,6 +104,7 @@ namespace ServerMonitoring.Stubs.SqlServerStandIn
             bool isNew = !File.Exists(DataSource);
             CreateFunction("SysUtcDateTime", () => DateTime.UtcNow);
             CreateFunction("DATEDIFF_MINUTE", (string start, string end) => start == null || end == null ? (long?)null : (Minutes(end) - Minutes(start)));
+            CreateFunction("DURATION", (string start, string end) => Duration(Date(end) - Date(start)));
             base.Open();
             if (isNew)
             {
@@ -114,8 +115,13 @@ namespace ServerMonitoring.Stubs.SqlServerStandIn
             }
         }
 
+        private static DateTime Date(string text) => DateTime.Parse(text, CultureInfo.InvariantCulture);
+
         /// <summary>Whole minutes since year 1, as T-SQL's DATEDIFF counts minute boundaries.</summary>
-        private static long Minutes(string date) => DateTime.Parse(date, CultureInfo.InvariantCulture).Ticks / TimeSpan.TicksPerMinute;
+        private static long Minutes(string date) => Date(date).Ticks / TimeSpan.TicksPerMinute;
+
+        /// <summary>"hh:mm:ss", the hours running past 24.</summary>
+        private static string Duration(TimeSpan span) => ((int)span.TotalHours).ToString("00") + span.ToString(@"\:mm\:ss");
 
         internal static string Resource(string name)
         {

@@ -141,8 +141,8 @@ namespace ServerMonitoring.Common
         }
 
         /// <summary>
-        /// Built once during static initialisation from DBInstallationFacad.InstallPath. Load and Save fall back to
-        /// it when given an empty path.
+        /// Built once during static initialisation from DBInstallationFacad.InstallPath. Load and
+        /// Save fall back to it when given an empty path.
         /// </summary>
         public static string DefaultFilePath = Path.Combine(Facades.DBInstallationFacad.InstallPath, b.z.롿뢀());
     }
