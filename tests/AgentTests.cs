@@ -117,6 +117,26 @@ public class AgentTests : IDisposable
     }
 
     [Fact]
+    public void ProbeResendsTheUseOfProcessDataThatFailedBefore()
+    {
+        using var broker = new RecordingListener { Answer = path => (200, path.Contains("AndGetId") ? "7" : "") };
+        CertificateManager.GenerateKeyPairAndCertificateForSigning("CN=agent");
+        AgentConfig.Current.ServerId = 3;
+        var client = (HttpClient)typeof(Worker).GetField("Client", BindingFlags.NonPublic | BindingFlags.Static)!.GetValue(null)!;
+        client.BaseAddress ??= new Uri(broker.Url + "/api/");
+        FailedDataHandler.SaveUseOfProcessFailedData(new List<UserSessionData> { new() { UserName = "ghost", Processes = { new ProcessData { Name = "unsent-process" } } } });
+
+        typeof(Worker).GetMethod("DoProbeData", BindingFlags.NonPublic | BindingFlags.Instance)!.Invoke(new Worker(NullLogger<Worker>.Instance), null);
+
+        Assert.Contains(broker.Requests, r => r.Path == "/api/Process/InsertProcessAndGetId/" && r.Body.Contains("unsent-process"));
+        var uses = JsonConvert.DeserializeObject<List<UseOfProcessDto>>(JsonConvert.DeserializeObject<SignedMessage>(broker.Requests.Single(r => r.Path == "/api/Process/InsertUsesOfProcess/").Body)!.Message)!;
+        Assert.All(uses, u => Assert.Equal((3, 7, 7), (u.ServerId, u.ProcessId, u.UserId)));
+        Assert.Empty(FailedDataHandler.LoadUseOfProcessData());
+        Assert.Contains(broker.Requests, r => r.Path == "/api/Performance/InsertPerformance/");
+        Assert.Contains(broker.Requests, r => r.Path == "/api/Network/InsertNetworkUsage/");
+    }
+
+    [Fact]
     public void FailedDataIsSavedLoadedBackAndRemoved()
     {
         FailedDataHandler.SavePerformanceFailedData(new List<PerformanceMeasure> { new() { ServerId = 3, Cpu = 40 } });
