@@ -168,26 +168,6 @@ namespace ServerMonitoring.Stubs.SqlServerStandIn
             return base.ExecuteReader(behavior);
         }
 
-        public override int ExecuteNonQuery()
-        {
-            using (SqliteDataReader reader = ExecuteReader(CommandBehavior.Default))
-            {
-                while (reader.NextResult())
-                {
-                }
-
-                return reader.RecordsAffected;
-            }
-        }
-
-        public override object ExecuteScalar()
-        {
-            using (SqliteDataReader reader = ExecuteReader(CommandBehavior.Default))
-            {
-                return reader.Read() ? reader.GetValue(0) : null;
-            }
-        }
-
         /// <summary>Rewrites T-SQL where SQLite differs.</summary>
         internal static string ToSqlite(string sql)
         {
