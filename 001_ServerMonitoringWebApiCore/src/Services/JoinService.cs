@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using Microsoft.AspNetCore.Mvc;
 using ServerMonitoring.Common;
 using ServerMonitoring.Common.Entities.DataModels;
@@ -17,11 +16,6 @@ namespace ServerMonitoring.WebApiCore.Services
         {
             using (var db = new ServerMonitoringEntities(DatabaseService.EntityConnectionString))
             {
-                if (db.Server.Any(s => s.UniqueId == joinRequest.AgentName))
-                {
-                    return new ConflictResult();
-                }
-
                 var server = new Server
                 {
                     UniqueId = joinRequest.AgentName,
