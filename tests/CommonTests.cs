@@ -69,8 +69,24 @@ public class CommonTests
         Assert.Equal(TimeSpan.FromHours(1), hourEnd - hourStart);
         var (weekStart, weekEnd) = Utils.GetPeriod(DateModeEnum.Last7Days);
         Assert.Equal(TimeSpan.FromDays(7), weekEnd - weekStart);
-        Assert.Equal((DateTime.Today.AddDays(-1), DateTime.Today), Utils.GetPeriod(DateModeEnum.Yesterday));
-        Assert.Equal(DateTime.Today, Utils.GetPeriod(DateModeEnum.Today).Item1);
+        // Today and Yesterday start at the local midnight, in UTC as the rest: here nine hours
+        // ahead of UTC.
+        var zone = Environment.GetEnvironmentVariable("TZ");
+        Environment.SetEnvironmentVariable("TZ", "Asia/Tokyo");
+        TimeZoneInfo.ClearCachedData();
+        try
+        {
+            var today = DateTime.Today.ToUniversalTime();
+            Assert.Equal((today.AddDays(-1), today), Utils.GetPeriod(DateModeEnum.Yesterday));
+            var (todayStart, todayEnd) = Utils.GetPeriod(DateModeEnum.Today);
+            Assert.Equal(today, todayStart);
+            Assert.InRange(todayEnd - todayStart, TimeSpan.Zero, TimeSpan.FromDays(1));
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("TZ", zone);
+            TimeZoneInfo.ClearCachedData();
+        }
         Assert.Equal((DateTime.MinValue, DateTime.MaxValue), Utils.GetPeriod(DateModeEnum.Custom));
     }
 
@@ -264,15 +280,15 @@ public class CommonTests
         var last = new DateTime(2026, 1, 31, 8, 0, 0);
         var later = last.AddMinutes(1);
         Assert.Equal(later, DatabaseService.GetNextScheduleDate(later, null, PeriodicityEnum.EveryDay));
-        Assert.Equal(last, DatabaseService.GetNextScheduleDate(last, last, PeriodicityEnum.EveryDay));
-        Assert.Equal(last.AddHours(1), DatabaseService.GetNextScheduleDate(later, last, PeriodicityEnum.EveryHour));
-        Assert.Equal(last.AddHours(4), DatabaseService.GetNextScheduleDate(later, last, PeriodicityEnum.Every4Hours));
-        Assert.Equal(last.AddHours(8), DatabaseService.GetNextScheduleDate(later, last, PeriodicityEnum.Every8Hours));
-        Assert.Equal(last.AddHours(12), DatabaseService.GetNextScheduleDate(later, last, PeriodicityEnum.Every12Hours));
-        Assert.Equal(last.AddDays(1), DatabaseService.GetNextScheduleDate(later, last, PeriodicityEnum.EveryDay));
-        Assert.Equal(last.AddDays(7), DatabaseService.GetNextScheduleDate(later, last, PeriodicityEnum.EveryWeek));
-        Assert.Equal(new DateTime(2026, 2, 28, 8, 0, 0), DatabaseService.GetNextScheduleDate(later, last, PeriodicityEnum.EveryMonth));
-        Assert.Equal(DateTime.MaxValue, DatabaseService.GetNextScheduleDate(later, last, PeriodicityEnum.Every15Minutes));
+        Assert.Equal(later, DatabaseService.GetNextScheduleDate(later, last, PeriodicityEnum.EveryDay));
+        Assert.Equal(last.AddHours(1), DatabaseService.GetNextScheduleDate(last, last, PeriodicityEnum.EveryHour));
+        Assert.Equal(last.AddHours(4), DatabaseService.GetNextScheduleDate(last, last, PeriodicityEnum.Every4Hours));
+        Assert.Equal(last.AddHours(8), DatabaseService.GetNextScheduleDate(last, last, PeriodicityEnum.Every8Hours));
+        Assert.Equal(last.AddHours(12), DatabaseService.GetNextScheduleDate(last, last, PeriodicityEnum.Every12Hours));
+        Assert.Equal(last.AddDays(1), DatabaseService.GetNextScheduleDate(last, last, PeriodicityEnum.EveryDay));
+        Assert.Equal(last.AddDays(7), DatabaseService.GetNextScheduleDate(last, last, PeriodicityEnum.EveryWeek));
+        Assert.Equal(new DateTime(2026, 2, 28, 8, 0, 0), DatabaseService.GetNextScheduleDate(last, last, PeriodicityEnum.EveryMonth));
+        Assert.Equal(DateTime.MaxValue, DatabaseService.GetNextScheduleDate(last, last, PeriodicityEnum.Every15Minutes));
     }
 
     [Fact]

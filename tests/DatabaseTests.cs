@@ -1,4 +1,5 @@
 using System.Data.Entity;
+using ServerMonitoring.Common;
 using ServerMonitoring.Common.Entities.DataModels;
 using ServerMonitoring.Common.Facades;
 using ServerMonitoring.Common.Models;
@@ -145,6 +146,26 @@ public class DatabaseTests
         Assert.Single(DatabaseService.GetWebsiteAlerts(website.Id, AlertTypeEnum.WebsiteDownTime));
         Assert.Empty(DatabaseService.GetWebsiteAlerts(website.Id, AlertTypeEnum.WebsiteResponseTime));
         Assert.Single(DatabaseService.GetWebsiteAlerts(website.Id));
+    }
+
+    [Fact]
+    public void WebsiteAlertWarnsThenFiresWithItsDate()
+    {
+        var website = Add(new Website { Name = "site", Url = "http://127.0.0.1/" });
+        DatabaseService.AddWebsiteAlert(new Alert { Type = (int)AlertTypeEnum.WebsiteDownTime, Threshold = 10, MinutesBeforeFiring = 0 }, new List<int> { website.Id });
+
+        AlertNotificationHelper.SendWebsiteDownTimeAlertNotification(website.Id, 20);
+        using (var db = Database.Open())
+        {
+            Assert.Null(db.WebsiteAlertWarning.Single().FiringDate);
+        }
+        AlertNotificationHelper.SendWebsiteDownTimeAlertNotification(website.Id, 20);
+
+        using (var db = Database.Open())
+        {
+            Assert.NotNull(db.WebsiteAlertWarning.Single().FiringDate);
+            Assert.Equal("site", db.WebsiteAlertHistory.Single().WebsiteName);
+        }
     }
 
     [Fact]

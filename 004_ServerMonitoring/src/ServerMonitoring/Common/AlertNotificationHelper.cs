@@ -104,6 +104,7 @@ namespace ServerMonitoring.Common
                         }
                         catch (Exception ex)
                         {
+                            Log.Error(Messages.ErrorSendingEmailTo + alert.Email, ex);
                         }
                     }
 
@@ -121,6 +122,7 @@ namespace ServerMonitoring.Common
                         }
                         catch (Exception ex)
                         {
+                            Log.Error(Messages.ErrorSendingSmsTo + smsSettings.RecipientPhoneNumber, ex);
                         }
                     }
                     if (sendTeamsNotification && alert.IsTeamsEnabled)
@@ -175,6 +177,7 @@ namespace ServerMonitoring.Common
                         }
                         catch (Exception ex)
                         {
+                            Log.Error(Messages.ErrorSendingSmsTo + smsSettings.RecipientPhoneNumber, ex);
                         }
                     }
 
@@ -578,6 +581,10 @@ namespace ServerMonitoring.Common
                 if (alertWarning != null && DateTime.UtcNow - alertWarning.FirstWarningDate > TimeSpan.FromMinutes((double)alert.MinutesBeforeFiring!) && alertHistory == null)
                 {
                     alertWarning.FiringDate = DateTime.UtcNow;
+                    // The warning came from an AsNoTracking query, so it is attached and marked
+                    // Modified to make SaveChanges persist FiringDate.
+                    context.WebsiteAlertWarning.Attach(alertWarning);
+                    context.Entry(alertWarning).State = System.Data.Entity.EntityState.Modified;
                     var website = DatabaseService.GetWebsite(websiteId);
 
                     var history = new WebsiteAlertHistory
@@ -612,6 +619,7 @@ namespace ServerMonitoring.Common
                         }
                         catch (Exception ex)
                         {
+                            Log.Error(Messages.ErrorSendingSmsTo + smsSettings.RecipientPhoneNumber, ex);
                         }
                     }
 
@@ -663,6 +671,7 @@ namespace ServerMonitoring.Common
                         }
                         catch (Exception ex)
                         {
+                            Log.Error(Messages.ErrorSendingSmsTo + smsSettings.RecipientPhoneNumber, ex);
                         }
                     }
 

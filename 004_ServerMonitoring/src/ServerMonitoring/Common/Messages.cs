@@ -51,6 +51,7 @@ namespace ServerMonitoring.Common
         internal const string FiringAlert = "Firing alert {0} of type {1}";
         internal const string AlertResolved = "Alert {0} of type {1} resolved";
         internal const string SendingEmailTo = "Sending email to ";
+        internal const string ErrorSendingEmailTo = "Error sending email to ";
         internal const string SendingSmsTo = "Sending SMS to ";
         internal const string ErrorSendingSmsTo = "Error sending SMS to ";
         internal const string GetMessageAlertId = "Alert id: ";

@@ -65,8 +65,9 @@ namespace ServerMonitoring.Common
             try
             {
                 // Fields absent from the JSON keep their defaults, and the checks below replace
-                // nulls and port 0 with usable values.
-                config = JsonConvert.DeserializeObject<SmtpConfig>(File.ReadAllText(filePath));
+                // nulls and port 0 with usable values. An empty file, or one that holds only null,
+                // reads as no fields.
+                config = JsonConvert.DeserializeObject<SmtpConfig>(File.ReadAllText(filePath)) ?? config;
 
                 if (config.SmtpUsername == null)
                 {
@@ -130,13 +131,14 @@ namespace ServerMonitoring.Common
             try
             {
                 // Every public field is written as it is held, including SmtpPassword. Write
-                // errors are logged, not thrown.
+                // errors are logged and thrown on to the caller.
                 string json = JsonConvert.SerializeObject(this);
                 File.WriteAllText(filePath, json);
             }
             catch (Exception e)
             {
                 Log.Error(b.z.롿뢴(), e);
+                throw;
             }
         }
 

@@ -281,9 +281,8 @@ namespace ServerMonitoring.Common
 
         public (DateTime, DateTime) GetPeriod(DateModeEnum mode)
         {
-            // Rolling periods use UTC, but Today and Yesterday use DateTime.Today, which is local
-            // time, so those two ranges mix kinds. An unknown mode gives the widest possible
-            // range.
+            // All periods are in UTC: Today and Yesterday start at the local midnight, converted as
+            // StartOfDay does. An unknown mode gives the widest possible range.
             DateTime now = DateTime.UtcNow;
             switch (mode)
             {
@@ -302,9 +301,9 @@ namespace ServerMonitoring.Common
                 case DateModeEnum.Last180Days:
                     return (now.AddDays(-180.0), now);
                 case DateModeEnum.Today:
-                    return (DateTime.Today, now);
+                    return (StartOfDay(DateTime.Today), now);
                 case DateModeEnum.Yesterday:
-                    return (DateTime.Today.AddDays(-1.0), DateTime.Today);
+                    return (StartOfDay(DateTime.Today.AddDays(-1.0)), StartOfDay(DateTime.Today));
                 default:
                     return (DateTime.MinValue, DateTime.MaxValue);
             }
@@ -416,9 +415,8 @@ namespace ServerMonitoring.Common
             {
                 throw new IOException(StringTable.DriveNotReadyPrefix() + driveName + StringTable.DriveNotReadySuffix());
             }
-            // Converts bytes to GiB and then multiplies by 1000, so the result mixes binary and
-            // decimal units. A 500 GiB drive (536870912000 bytes) gives 500000, not 512000.
-            return (decimal)((double)driveInfo.TotalSize * 1000.0 / Math.Pow(1024.0, 3.0));
+            // Converts bytes to MiB: a 500 GiB drive (536870912000 bytes) gives 512000.
+            return (decimal)((double)driveInfo.TotalSize / Math.Pow(1024.0, 2.0));
         }
 
         public void CreateArchive(string folderToZipPath, string zipDestination, string password)
@@ -495,7 +493,7 @@ namespace ServerMonitoring.Common
                 // characters long.
                 instanceName = instanceName.Substring(2);
             }
-            ServiceController serviceController = new ServiceController(StringTable.SqlServerServicePrefix() + instanceName);
+            using ServiceController serviceController = new ServiceController(StringTable.SqlServerServicePrefix() + instanceName);
             try
             {
                 // Environment.TickCount wraps roughly every 24.9 days, but the difference of two
@@ -538,7 +536,7 @@ namespace ServerMonitoring.Common
 
         public void RestartService(string serviceName)
         {
-            ServiceController serviceController = new ServiceController(serviceName);
+            using ServiceController serviceController = new ServiceController(serviceName);
             ServiceController[] services = ServiceController.GetServices();
             // Only starts a service that is installed and not already running. A running service
             // is not restarted. The start waits up to 10 seconds, and a timeout is logged.
@@ -554,6 +552,10 @@ namespace ServerMonitoring.Common
                 {
                     log.Error(StringTable.ServiceStartErrorPrefix() + serviceName, e);
                 }
+            }
+            foreach (ServiceController service in services)
+            {
+                service.Dispose();
             }
         }
     }

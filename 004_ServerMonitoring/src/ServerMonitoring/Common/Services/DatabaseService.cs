@@ -63,9 +63,9 @@ namespace ServerMonitoring.Common.Services {
     }
 
     internal static DateTime GetNextScheduleDate(DateTime date, DateTime? lastDate, PeriodicityEnum periodicity) {
-      // With no previous run, or a requested date not after the last run, the requested date is
-      // used unchanged.
-      if (lastDate == null || date <= lastDate)
+      // With no previous run, or a requested date after the last run, the requested date is used
+      // unchanged.
+      if (lastDate == null || date > lastDate)
         return date;
       DateTime last = lastDate.Value;
       switch (periodicity) {
