@@ -5,6 +5,7 @@ using System.Reflection;
 using Microsoft.Extensions.Logging.Abstractions;
 using Newtonsoft.Json;
 using agent::ServerMonitoring.Common;
+using agent::ServerMonitoring.Common.Models;
 using agent::ServerMonitoringAgent.Linux;
 using Xunit;
 
@@ -30,6 +31,15 @@ public class AgentTests : IDisposable
     {
         Environment.CurrentDirectory = previousFolder;
         Directory.Delete(folder, true);
+    }
+
+    /// <summary>Runs the action with PATH set as given: the agent finds its tools through PATH.</summary>
+    private static void WithPath(string path, Action action)
+    {
+        var saved = Environment.GetEnvironmentVariable("PATH");
+        Environment.SetEnvironmentVariable("PATH", path);
+        try { action(); }
+        finally { Environment.SetEnvironmentVariable("PATH", saved); }
     }
 
     [Fact]
@@ -114,6 +124,13 @@ public class AgentTests : IDisposable
         var root = Assert.Single(users, u => u.UserName == "root");
         Assert.Contains(root.Processes, p => p.Name == "dotnet");
         Assert.DoesNotContain(users.SelectMany(u => u.Processes), p => p.Name == "ps");
+
+        // A loginctl that lists the session of this test as closing.
+        var loginctl = Path.Combine(folder, "loginctl");
+        File.WriteAllText(loginctl, "#!/bin/sh\nif [ \"$1\" = list-sessions ]; then echo $(ps -o sess= -p $$) 0 root; else echo State=closing; fi\n");
+        File.SetUnixFileMode(loginctl, UnixFileMode.UserRead | UnixFileMode.UserExecute);
+        WithPath(folder + ":" + Environment.GetEnvironmentVariable("PATH"), () => users = Utils.GetUsersAndProcesses(new List<string> { "ps" }));
+        Assert.Equal(SessionDataState.Resetting, Assert.Single(users, u => u.UserName == "root").State);
     }
 
     [Fact]
@@ -128,11 +145,18 @@ public class AgentTests : IDisposable
 
         typeof(Worker).GetMethod("DoProbeData", BindingFlags.NonPublic | BindingFlags.Instance)!.Invoke(new Worker(NullLogger<Worker>.Instance), null);
 
-        Assert.Contains(broker.Requests, r => r.Path == "/api/Process/InsertProcessAndGetId/" && r.Body.Contains("unsent-process"));
+        var process = JsonConvert.DeserializeObject<ProcessDto>(JsonConvert.DeserializeObject<SignedMessage>(broker.Requests.Last(r => r.Path == "/api/Process/InsertProcessAndGetId/").Body)!.Message)!;
+        Assert.Equal((3, "unsent-process"), (process.Id, process.Name));
         var uses = JsonConvert.DeserializeObject<List<UseOfProcessDto>>(JsonConvert.DeserializeObject<SignedMessage>(broker.Requests.Single(r => r.Path == "/api/Process/InsertUsesOfProcess/").Body)!.Message)!;
         Assert.All(uses, u => Assert.Equal((3, 7, 7), (u.ServerId, u.ProcessId, u.UserId)));
         Assert.Empty(FailedDataHandler.LoadUseOfProcessData());
         Assert.Contains(broker.Requests, r => r.Path == "/api/Performance/InsertPerformance/");
+        Assert.Contains(broker.Requests, r => r.Path == "/api/Network/InsertNetworkUsage/");
+
+        // With no process list (no ps or loginctl on PATH), the networks are still sent.
+        lock (broker.Requests) broker.Requests.Clear();
+        WithPath(folder, () => typeof(Worker).GetMethod("DoProbeData", BindingFlags.NonPublic | BindingFlags.Instance)!.Invoke(new Worker(NullLogger<Worker>.Instance), null));
+        Assert.DoesNotContain(broker.Requests, r => r.Path == "/api/Process/InsertUsesOfProcess/");
         Assert.Contains(broker.Requests, r => r.Path == "/api/Network/InsertNetworkUsage/");
     }
 

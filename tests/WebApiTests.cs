@@ -119,6 +119,9 @@ public class WebApiTests : IClassFixture<WebApi>
         Assert.Equal(nginx, Insert("nginx"));
         Insert("sshd");
         Insert("kworker/0:1");
+        using var other = WebApi.NewCertificate();
+        Assert.Equal(HttpStatusCode.Forbidden, api.Post("Process/InsertProcessAndGetId/", new ProcessDto { Id = id, Name = "intruder" }, other).StatusCode);
+        Assert.Equal(HttpStatusCode.Unauthorized, api.Post("Process/InsertProcessAndGetId/", new ProcessDto { Id = 999, Name = "intruder" }, certificate).StatusCode);
 
         Assert.Equal(new[] { "kworker/0:1", "nginx", "sshd" }, Read<List<ProcessDto>>(api.Client.GetAsync("Process/GetProcesses").Result).Select(p => p.Name).OrderBy(n => n));
         Assert.Equal(new[] { "kworker/0:1", "sshd" }, Read<List<string>>(api.Client.GetAsync("Process/GetBlacklistedProcesses").Result).OrderBy(n => n));

@@ -43,7 +43,7 @@ public class ProcessController : Controller
     }
 
     [HttpPost]
-    public int InsertProcessAndGetId([FromBody] SignedMessage request)
+    public ActionResult<int> InsertProcessAndGetId([FromBody] SignedMessage request)
     {
         var processDto = JsonConvert.DeserializeObject<ProcessDto>(request.Message);
         try
@@ -51,6 +51,23 @@ public class ProcessController : Controller
             using (ServerMonitoringEntities db = new ServerMonitoringEntities(DatabaseService.EntityConnectionString))
             {
                 var server = db.Server.AsNoTracking().FirstOrDefault(a => a.Id == processDto.Id);
+                if (server == null)
+                {
+                    log.Error("Failed to find agent with unique id: " + processDto.Id);
+                    return Unauthorized();
+                }
+                if (server.Certificate != null && server.Certificate.Length > 0)
+                {
+                    using (X509Certificate2 x509 = new X509Certificate2(server.Certificate))
+                    {
+                        Signing singing = new Signing(x509, request.Message);
+                        if (singing.Verify(request.Signature) == false)
+                        {
+                            log.Error("Failed to validate signature from agent: " + processDto.Id);
+                            return StatusCode(403);
+                        }
+                    }
+                }
                 var process = db.Process.AsNoTracking().SingleOrDefault(p => p.Name.Equals(processDto.Name) && (p.DisplayName ?? "").Equals(processDto.DisplayName ?? ""));
                 if (process != null)
                 {

@@ -199,7 +199,7 @@ internal static class Helpers
             UseShellExecute = false
         };
 
-        var process = new Process
+        using var process = new Process
         {
             StartInfo = info
         };

@@ -24,7 +24,7 @@ internal static partial class Utils
         };
 
         var sessionStates = GetSessionStates();
-        Process process = new Process
+        using Process process = new Process
         {
             StartInfo = info
         };
@@ -79,7 +79,7 @@ internal static partial class Utils
         var diskIOInfo = new ProcessStartInfo("pidstat", "-d");
         diskIOInfo.RedirectStandardOutput = true;
 
-        var diskIOProcess = new Process()
+        using var diskIOProcess = new Process()
         {
             StartInfo = diskIOInfo
         };
@@ -87,6 +87,7 @@ internal static partial class Utils
         diskIOProcess.Start();
         var diskIOStats = new Dictionary<int, DiskIOStats>();
         output = diskIOProcess.StandardOutput.ReadToEnd();
+        diskIOProcess.WaitForExit();
         lines = output.Split('\n', StringSplitOptions.RemoveEmptyEntries).Skip(2); //skip first two lines
         foreach (var line in lines)
         {
@@ -122,6 +123,15 @@ internal static partial class Utils
             // One entry per user, so SessionId ends as the session of that user's last process in
             // ps order.
             records2[e.User].SessionId = int.Parse(e.SessionId);
+            // loginctl's session states: active (in the foreground), online (logged in, in the
+            // background) and closing (logging out). A process with no session keeps the state.
+            records2[e.User].State = e.Status switch
+            {
+                "active" => SessionDataState.Active,
+                "online" => SessionDataState.Disconnected,
+                "closing" => SessionDataState.Resetting,
+                _ => records2[e.User].State
+            };
             long readIO = 0;
             long writeIO = 0;
             if (diskIOStats.ContainsKey(e.Pid))
@@ -168,7 +178,7 @@ internal static partial class Utils
             UseShellExecute = false,
         };
 
-        var process = new Process
+        using var process = new Process
         {
             StartInfo = info
         };
@@ -193,7 +203,7 @@ internal static partial class Utils
                 RedirectStandardOutput = true,
                 UseShellExecute = false,
             };
-            var stateProcess = new Process
+            using var stateProcess = new Process
             {
                 StartInfo = stateInfo
             };

@@ -117,23 +117,21 @@ namespace ServerMonitoringAgent.Linux
                     }
                 }
 
-                if (useOfProcess.Count == 0)
+                if (useOfProcess.Count > 0)
                 {
-                    return;
-                }
-
-                try
-                {
-                    if (Helpers.PostToBroker(Client, "Process/InsertUsesOfProcess/", useOfProcess) != null)
+                    try
                     {
-                        FailedDataHandler.RemoveFailedUseOfProcessData();
-                    }
+                        if (Helpers.PostToBroker(Client, "Process/InsertUsesOfProcess/", useOfProcess) != null)
+                        {
+                            FailedDataHandler.RemoveFailedUseOfProcessData();
+                        }
 
-                }
-                catch(Exception e)
-                {
-                    _logger.LogError("Failed to save use of process data", e);
-                    throw e;
+                    }
+                    catch(Exception e)
+                    {
+                        _logger.LogError("Failed to save use of process data", e);
+                        throw e;
+                    }
                 }
             }
             catch (Exception e)
@@ -235,7 +233,7 @@ namespace ServerMonitoringAgent.Linux
 
         private short InsertGetProcessId(HttpClient client, ProcessData proc)
         {
-            var dto = new ProcessDto { DisplayName = proc.DisplayName, Name = proc.Name };
+            var dto = new ProcessDto { Id = AgentConfig.Current.ServerId, DisplayName = proc.DisplayName, Name = proc.Name };
 
             try
             {
@@ -570,7 +568,7 @@ namespace ServerMonitoringAgent.Linux
 
         private DiskUsageMeasure GetDiskUsageData()
         {
-            var process = new Process()
+            using var process = new Process()
             {
                 StartInfo = new ProcessStartInfo
                 {
