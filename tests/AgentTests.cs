@@ -143,7 +143,9 @@ public class AgentTests : IDisposable
         client.BaseAddress ??= new Uri(broker.Url + "/api/");
         FailedDataHandler.SaveUseOfProcessFailedData(new List<UserSessionData> { new() { UserName = "ghost", Processes = { new ProcessData { Name = "unsent-process" } } } });
 
-        typeof(Worker).GetMethod("DoProbeData", BindingFlags.NonPublic | BindingFlags.Instance)!.Invoke(new Worker(NullLogger<Worker>.Instance), null);
+        void Probe() => typeof(Worker).GetMethod("DoProbeData", BindingFlags.NonPublic | BindingFlags.Instance)!.Invoke(new Worker(NullLogger<Worker>.Instance), null);
+
+        Probe();
 
         var process = JsonConvert.DeserializeObject<ProcessDto>(JsonConvert.DeserializeObject<SignedMessage>(broker.Requests.Last(r => r.Path == "/api/Process/InsertProcessAndGetId/").Body)!.Message)!;
         Assert.Equal((3, "unsent-process"), (process.Id, process.Name));
@@ -155,7 +157,7 @@ public class AgentTests : IDisposable
 
         // With no process list (no ps or loginctl on PATH), the networks are still sent.
         lock (broker.Requests) broker.Requests.Clear();
-        WithPath(folder, () => typeof(Worker).GetMethod("DoProbeData", BindingFlags.NonPublic | BindingFlags.Instance)!.Invoke(new Worker(NullLogger<Worker>.Instance), null));
+        WithPath(folder, Probe);
         Assert.DoesNotContain(broker.Requests, r => r.Path == "/api/Process/InsertUsesOfProcess/");
         Assert.Contains(broker.Requests, r => r.Path == "/api/Network/InsertNetworkUsage/");
     }
