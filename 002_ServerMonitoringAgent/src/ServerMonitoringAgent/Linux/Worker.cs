@@ -109,10 +109,18 @@ namespace ServerMonitoringAgent.Linux
                 {
                     var sp = user.UserName;
                     short userId = InserGetUserId(Client, sp);
+                    if (userId < 0)
+                    {
+                        throw new Exception($"No user ID for {sp}");
+                    }
 
                     foreach (var process in user.Processes)
                     {
                         short processId = InsertGetProcessId(Client, process);
+                        if (processId < 0)
+                        {
+                            throw new Exception($"No process ID for {process.Name}");
+                        }
                         useOfProcess.Add(new UseOfProcessDto { ProcessId = processId, ServerId = currentPerf.ServerId, UserId = userId, SessionStateId = (int)user.State, Date = utcNow, SessionId = user.SessionId, CpuUsed = process.Cpu, MemoryUsed = process.Ram, BytesIn = process.BytesIn, BytesOut = process.BytesOut });
                     }
                 }
@@ -124,6 +132,10 @@ namespace ServerMonitoringAgent.Linux
                         if (Helpers.PostToBroker(Client, "Process/InsertUsesOfProcess/", useOfProcess) != null)
                         {
                             FailedDataHandler.RemoveFailedUseOfProcessData();
+                        }
+                        else
+                        {
+                            throw new Exception("Process/InsertUsesOfProcess returns null");
                         }
 
                     }
@@ -159,6 +171,10 @@ namespace ServerMonitoringAgent.Linux
                 foreach (var item in networkMeasureToSend)
                 {
                     var networkId = this.InsertGetNetworkId(Client, item.NetworkName);
+                    if (networkId < 0)
+                    {
+                        throw new Exception($"No network ID for {item.NetworkName}");
+                    }
 
                     networkUsages.Add(new NetworkUsageDto
                     {
@@ -175,6 +191,10 @@ namespace ServerMonitoringAgent.Linux
                 if (response != null)
                 {
                     FailedDataHandler.RemoveFailedNetworkUsageData();
+                }
+                else
+                {
+                    throw new Exception("Network/InsertNetworkUsage returns null");
                 }
             }
             catch (Exception e)
@@ -381,6 +401,7 @@ namespace ServerMonitoringAgent.Linux
                 var brokerVersion = httpAgent.StandardOutput.ReadToEnd().TrimEnd('\r', '\n', ' ');
 
                 httpAgent.WaitForExit();
+                httpAgent.Dispose();
 
                 var serverVersion = new Version(brokerVersion);
 
@@ -407,10 +428,17 @@ namespace ServerMonitoringAgent.Linux
 
                     httpAgent.Start();
                     httpAgent.WaitForExit();
+                    var downloadExitCode = httpAgent.ExitCode;
+                    httpAgent.Dispose();
+
+                    if (downloadExitCode != 0)
+                    {
+                        throw new Exception($"Download of install.sh failed with exit code {downloadExitCode}");
+                    }
 
                     _logger.LogDebug("Install.sh now being executed");
 
-                    var updateProcess = new Process()
+                    using var updateProcess = new Process()
                     {
                         StartInfo = new ProcessStartInfo
                         {
@@ -554,6 +582,10 @@ namespace ServerMonitoringAgent.Linux
                 if (response != null)
                 {
                     FailedDataHandler.RemoveFailedDiskUsageData();
+                }
+                else
+                {
+                    throw new Exception("Performance/InsertDiskUsage returns null");
                 }
             }
             catch (Exception e)
