@@ -7,7 +7,6 @@ using ServerMonitoring.Common;
 using ServerMonitoring.Common.Models;
 using ServerMonitoring.Common.Services;
 using Xunit;
-using 록;
 
 namespace ServerMonitoring.Tests;
 

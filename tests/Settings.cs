@@ -1,5 +1,4 @@
 using ServerMonitoring.Common;
-using 록;
 
 namespace ServerMonitoring.Tests;
 

@@ -8,7 +8,6 @@ namespace ServerMonitoring.Common
     using System;
     using System.Collections.Generic;
     using Services;
-    using 록;
 
     internal static class AlertNotificationHelper
     {

@@ -1,5 +1,4 @@
 using System;
-using 록;
 
 namespace ServerMonitoring.Common
 {

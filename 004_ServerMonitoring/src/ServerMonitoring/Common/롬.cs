@@ -2,7 +2,7 @@ using System;
 using System.Security.Cryptography;
 using System.Text;
 
-namespace 록
+namespace ServerMonitoring.Common
 {
     /// <summary>
     /// Protects settings with a key: 록(text, key) encrypts to a Base64 string (AES-GCM under the

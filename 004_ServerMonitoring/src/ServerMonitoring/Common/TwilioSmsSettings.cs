@@ -1,10 +1,9 @@
 using System;
 using System.Text.RegularExpressions;
-using ServerMonitoring.Common;
 
 // ReSharper disable CommentTypo
 
-namespace 록
+namespace ServerMonitoring.Common
 {
     /// <summary>Twilio SMS settings.</summary>
     internal class TwilioSmsSettings : 롩

@@ -1,6 +1,6 @@
 using System.Text.RegularExpressions;
 
-namespace 록
+namespace ServerMonitoring.Common
 {
     /// <summary>Settings of one SMS provider.</summary>
     internal abstract class 롩

@@ -3,7 +3,7 @@ using System.IO;
 using System.Text;
 using ServerMonitoring.Common.Facades;
 
-namespace 록
+namespace ServerMonitoring.Common
 {
     /// <summary>
     /// The product's settings file, settings.ini in the install folder: "[section]" lines, then

@@ -8,14 +8,14 @@ using Twilio.Exceptions;
 using Twilio.Http;
 using Twilio.Rest.Api.V2010.Account;
 using Twilio.Types;
-using ServerMonitoring.Common;
+using 록;
 
 // https://www.twilio.com/docs/usage/tutorials/how-to-use-your-free-trial-account
 // https://www.twilio.com/docs/libraries/csharp?filter-sdk=sms
 
 // ReSharper disable CommentTypo
 
-namespace 록
+namespace ServerMonitoring.Common
 {
     /// <summary>This class sends an SMS message.</summary>
     internal static class TwilioSms

@@ -4,10 +4,8 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Text;
 using Newtonsoft.Json;
-using ServerMonitoring.Common;
-using TextBlock = ServerMonitoring.Common.TextBlock;
 
-namespace 록
+namespace ServerMonitoring.Common
 {
     /// <summary>Microsoft teams notifications.</summary>
     internal static class TeamsNotification
