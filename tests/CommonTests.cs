@@ -244,7 +244,7 @@ public class CommonTests
         var settings = new TwilioSmsSettings(true, "AC123", "Token", "+15550001111", "+15550002222");
         TwilioSms.SaveSettings(settings, "key-1");
 
-        var stored = 롖.록().dh[b.z.롿뢩()];
+        var stored = SettingsFile.Load().Data[b.z.롿뢩()];
         Assert.NotEqual("AC123", stored[b.z.롿뢯()]);
         var loaded = TwilioSms.LoadSettings("key-1");
         Assert.True(loaded.IsEnabled);

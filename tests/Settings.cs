@@ -10,9 +10,9 @@ public static class Settings
 {
     public static void Set(string section, string key, string value)
     {
-        var file = 롖.록();
-        file.dh[section][key] = value;
-        file.뢬();
+        var file = SettingsFile.Load();
+        file.Data[section][key] = value;
+        file.Save();
     }
 
     /// <summary>

@@ -17,7 +17,7 @@ namespace ServerMonitoring.Common
         /// <summary>The value that the settings file holds for the key, or defaultValue.</summary>
         internal static object GetSettingValue(string section, string key, object defaultValue)
         {
-            return 롖.록().dh[section][key] ?? defaultValue;
+            return SettingsFile.Load().Data[section][key] ?? defaultValue;
         }
 
         /// <summary>False wherever the SMS settings or their key cannot be read.</summary>

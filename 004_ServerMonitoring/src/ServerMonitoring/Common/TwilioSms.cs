@@ -143,16 +143,16 @@ namespace ServerMonitoring.Common
                 {
                     try
                     {
-                        롖 config = 롖.록();
-                        config.dh[b.z.롿뢩()][b.z.롿뢮()] = settings.IsEnabled ? b.z.롿롪() : b.z.롿뢒();
+                        SettingsFile config = SettingsFile.Load();
+                        config.Data[b.z.롿뢩()][b.z.롿뢮()] = settings.IsEnabled ? b.z.롿롪() : b.z.롿뢒();
                         // An empty value is stored as b.z.뢭() and left unencrypted, so
                         // LoadSettings skips decrypting it. The phone numbers below are stored as
                         // plain text.
-                        config.dh[b.z.롿뢩()][b.z.롿뢯()] = string.IsNullOrEmpty(settings.AccountId) ? b.z.뢭() : 롬.록(settings.AccountId, encryptionKey);
-                        config.dh[b.z.롿뢩()][b.z.롿롧()] = string.IsNullOrEmpty(settings.AuthToken) ? b.z.뢭() : 롬.록(settings.AuthToken, encryptionKey);
-                        config.dh[b.z.롿뢩()][b.z.롿롫()] = settings.TwilioPhoneNumber;
-                        config.dh[b.z.롿뢩()][b.z.롿롌()] = settings.RecipientPhoneNumber;
-                        config.뢬();
+                        config.Data[b.z.롿뢩()][b.z.롿뢯()] = string.IsNullOrEmpty(settings.AccountId) ? b.z.뢭() : 롬.록(settings.AccountId, encryptionKey);
+                        config.Data[b.z.롿뢩()][b.z.롿롧()] = string.IsNullOrEmpty(settings.AuthToken) ? b.z.뢭() : 롬.록(settings.AuthToken, encryptionKey);
+                        config.Data[b.z.롿뢩()][b.z.롿롫()] = settings.TwilioPhoneNumber;
+                        config.Data[b.z.롿뢩()][b.z.롿롌()] = settings.RecipientPhoneNumber;
+                        config.Save();
                     }
                     catch (Exception e)
                     {
@@ -187,22 +187,22 @@ namespace ServerMonitoring.Common
 
             // Loading the config sits outside the try, so a failure here reaches the caller
             // instead of producing default settings.
-            롖 config = 롖.록();
+            SettingsFile config = SettingsFile.Load();
             try
             {
                 // The flag is enabled only when the stored text equals the exact marker
                 // SaveSettings writes for true. A missing or other value means disabled.
-                bool isEnabled = b.z.롿롪().Equals(config.dh[b.z.롿뢩()][b.z.롿뢮()]);
-                string twilioPhoneNumber = config.dh[b.z.롿뢩()][b.z.롿롫()] ?? b.z.뢭();
-                string recipientPhoneNumber = config.dh[b.z.롿뢩()][b.z.롿롌()] ?? b.z.뢭();
+                bool isEnabled = b.z.롿롪().Equals(config.Data[b.z.롿뢩()][b.z.롿뢮()]);
+                string twilioPhoneNumber = config.Data[b.z.롿뢩()][b.z.롿롫()] ?? b.z.뢭();
+                string recipientPhoneNumber = config.Data[b.z.롿뢩()][b.z.롿롌()] ?? b.z.뢭();
                 string accountId = b.z.뢭();
-                string encryptedAccountId = config.dh[b.z.롿뢩()][b.z.롿뢯()];
+                string encryptedAccountId = config.Data[b.z.롿뢩()][b.z.롿뢯()];
                 if (!string.IsNullOrEmpty(encryptedAccountId))
                 {
                     accountId = 롬.뢬(encryptedAccountId, encryptionKey);
                 }
                 string authToken = b.z.뢭();
-                string encryptedAuthToken = config.dh[b.z.롿뢩()][b.z.롿롧()];
+                string encryptedAuthToken = config.Data[b.z.롿뢩()][b.z.롿롧()];
                 if (!string.IsNullOrEmpty(encryptedAuthToken))
                 {
                     authToken = 롬.뢬(encryptedAuthToken, encryptionKey);

@@ -7,18 +7,18 @@ namespace ServerMonitoring.Common
 {
     /// <summary>
     /// The product's settings file, settings.ini in the install folder: "[section]" lines, then
-    /// "key=value" lines; lines starting with ';' are comments. 록() loads it, dh[section][key]
-    /// holds the values (null for a missing key), 뢬() saves it.
+    /// "key=value" lines; lines starting with ';' are comments. Load() reads it, Data[section][key]
+    /// holds the values (null for a missing key), Save() writes it.
     /// </summary>
-    internal sealed class 롖
+    internal sealed class SettingsFile
     {
         internal static string FilePath => Path.Combine(DBInstallationFacad.InstallPath, "settings.ini");
 
-        internal readonly Sections dh = new Sections();
+        internal readonly Sections Data = new Sections();
 
-        internal static 롖 록()
+        internal static SettingsFile Load()
         {
-            var file = new 롖();
+            var file = new SettingsFile();
             string section = string.Empty;
             foreach (string raw in File.Exists(FilePath) ? File.ReadAllLines(FilePath) : new string[0])
             {
@@ -30,17 +30,17 @@ namespace ServerMonitoring.Common
                 }
                 else if (separator > 0 && !line.StartsWith(";"))
                 {
-                    file.dh[section][line.Substring(0, separator).Trim()] = line.Substring(separator + 1).Trim();
+                    file.Data[section][line.Substring(0, separator).Trim()] = line.Substring(separator + 1).Trim();
                 }
             }
 
             return file;
         }
 
-        internal void 뢬()
+        internal void Save()
         {
             var text = new StringBuilder();
-            foreach (KeyValuePair<string, Section> section in dh)
+            foreach (KeyValuePair<string, Section> section in Data)
             {
                 text.AppendLine("[" + section.Key + "]");
                 foreach (KeyValuePair<string, string> setting in section.Value)
