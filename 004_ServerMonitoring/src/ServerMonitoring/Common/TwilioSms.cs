@@ -148,8 +148,8 @@ namespace ServerMonitoring.Common
                         // An empty value is stored as b.z.뢭() and left unencrypted, so
                         // LoadSettings skips decrypting it. The phone numbers below are stored as
                         // plain text.
-                        config.Data[b.z.롿뢩()][b.z.롿뢯()] = string.IsNullOrEmpty(settings.AccountId) ? b.z.뢭() : 롬.록(settings.AccountId, encryptionKey);
-                        config.Data[b.z.롿뢩()][b.z.롿롧()] = string.IsNullOrEmpty(settings.AuthToken) ? b.z.뢭() : 롬.록(settings.AuthToken, encryptionKey);
+                        config.Data[b.z.롿뢩()][b.z.롿뢯()] = string.IsNullOrEmpty(settings.AccountId) ? b.z.뢭() : StringCipher.Encrypt(settings.AccountId, encryptionKey);
+                        config.Data[b.z.롿뢩()][b.z.롿롧()] = string.IsNullOrEmpty(settings.AuthToken) ? b.z.뢭() : StringCipher.Encrypt(settings.AuthToken, encryptionKey);
                         config.Data[b.z.롿뢩()][b.z.롿롫()] = settings.TwilioPhoneNumber;
                         config.Data[b.z.롿뢩()][b.z.롿롌()] = settings.RecipientPhoneNumber;
                         config.Save();
@@ -199,13 +199,13 @@ namespace ServerMonitoring.Common
                 string encryptedAccountId = config.Data[b.z.롿뢩()][b.z.롿뢯()];
                 if (!string.IsNullOrEmpty(encryptedAccountId))
                 {
-                    accountId = 롬.뢬(encryptedAccountId, encryptionKey);
+                    accountId = StringCipher.Decrypt(encryptedAccountId, encryptionKey);
                 }
                 string authToken = b.z.뢭();
                 string encryptedAuthToken = config.Data[b.z.롿뢩()][b.z.롿롧()];
                 if (!string.IsNullOrEmpty(encryptedAuthToken))
                 {
-                    authToken = 롬.뢬(encryptedAuthToken, encryptionKey);
+                    authToken = StringCipher.Decrypt(encryptedAuthToken, encryptionKey);
                 }
 
                 // Loaded values go through the same stripping and lowercasing as any other

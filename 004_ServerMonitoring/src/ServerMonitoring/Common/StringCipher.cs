@@ -5,16 +5,16 @@ using System.Text;
 namespace ServerMonitoring.Common
 {
     /// <summary>
-    /// Protects settings with a key: 록(text, key) encrypts to a Base64 string (AES-GCM under the
-    /// SHA-256 of the key, nonce and tag kept with the data), 뢬(text, key) decrypts it and throws
-    /// CryptographicException for another key.
+    /// Protects settings with a key: Encrypt(text, key) encrypts to a Base64 string (AES-GCM under
+    /// the SHA-256 of the key, nonce and tag kept with the data), Decrypt(text, key) decrypts it and
+    /// throws CryptographicException for another key.
     /// </summary>
-    internal static class 롬
+    internal static class StringCipher
     {
         private const int NonceSize = 12;
         private const int TagSize = 16;
 
-        internal static string 록(string text, string key)
+        internal static string Encrypt(string text, string key)
         {
             byte[] plain = Encoding.UTF8.GetBytes(text);
             byte[] data = new byte[NonceSize + TagSize + plain.Length];
@@ -27,7 +27,7 @@ namespace ServerMonitoring.Common
             return Convert.ToBase64String(data);
         }
 
-        internal static string 뢬(string text, string key)
+        internal static string Decrypt(string text, string key)
         {
             byte[] data = Convert.FromBase64String(text);
             byte[] plain = new byte[data.Length - NonceSize - TagSize];
