@@ -6,7 +6,7 @@ using System.Text.RegularExpressions;
 namespace ServerMonitoring.Common
 {
     /// <summary>Twilio SMS settings.</summary>
-    internal class TwilioSmsSettings : 롩
+    internal class TwilioSmsSettings : SmsSettings
     {
         /// <summary>
         ///  AccountId for Twilio. You can copy this from here:
@@ -95,12 +95,12 @@ namespace ServerMonitoring.Common
         }
 
         /// <summary>Check phone numbers.</summary>
-        internal bool IsValidTwilioPhoneNumber => 롩.록(TwilioPhoneNumber);
+        internal bool IsValidTwilioPhoneNumber => SmsSettings.IsValidPhoneNumber(TwilioPhoneNumber);
         /// <summary>
-        /// Both phone checks go through the base class 롩.록, so the same rule covers the sender and
-        /// the recipient.
+        /// Both phone checks go through the base class SmsSettings.IsValidPhoneNumber, so the same
+        /// rule covers the sender and the recipient.
         /// </summary>
-        internal bool IsValidRecipientPhoneNumber => 롩.록(RecipientPhoneNumber);
+        internal bool IsValidRecipientPhoneNumber => SmsSettings.IsValidPhoneNumber(RecipientPhoneNumber);
 
         /// <summary>Initialization.</summary>
         internal TwilioSmsSettings()
