@@ -18,19 +18,19 @@ using Process = ServerMonitoring.Common.Entities.DataModels.Process;
 
 namespace ServerMonitoring.Common.Services {
   internal static class DatabaseService {
-    private const Int32 fk = 5000;
-    private static readonly ILog fh = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
-    private static readonly MemoryCache fi = MemoryCache.Default;
-    private static TimeSpan fj = TimeSpan.FromMinutes(1.0);
-    private static String fl;
+    private const Int32 DeleteBatchSize = 5000;
+    private static readonly ILog Log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
+    private static readonly MemoryCache memoryCache = MemoryCache.Default;
+    private static TimeSpan cacheLifetime = TimeSpan.FromMinutes(1.0);
+    private static String entityConnectionString;
 
     internal static TimeSpan CacheLifetime {
-      get { return fj; }
-      set { fj = value; }
+      get { return cacheLifetime; }
+      set { cacheLifetime = value; }
     }
 
     internal static MemoryCache Cache {
-      get { return fi; }
+      get { return memoryCache; }
     }
 
     internal static bool TestConnection(String connectionString, out String errorMessage) {
@@ -50,13 +50,13 @@ namespace ServerMonitoring.Common.Services {
     internal static String GetConnectionString(String server, String database, Boolean isWindowsAuthentication, String userName = "", String password = "") {
       String connectionString = "Data Source=" + server + ";Initial Catalog=" + database + ";";
       if (!isWindowsAuthentication) {
-        fh.Debug("DBInstallationFacad.GetEntityConnectionString 연결 문자열 : " + connectionString + "User ID=" + userName + ";");
+        Log.Debug("DBInstallationFacad.GetEntityConnectionString 연결 문자열 : " + connectionString + "User ID=" + userName + ";");
 
         connectionString = connectionString + "User ID=" + userName + ";Password=" + password + ";";
       }
       else {
         connectionString += @"Integrated Security=True;";
-        fh.Debug("DBInstallationFacad.GetEntityConnectionString 연결 문자열 : " + connectionString);
+        Log.Debug("DBInstallationFacad.GetEntityConnectionString 연결 문자열 : " + connectionString);
       }
 
       return connectionString;
@@ -127,9 +127,9 @@ namespace ServerMonitoring.Common.Services {
 
     internal static string EntityConnectionString {
       get {
-        // Built once from the installation settings and cached in fl; later changes to those
-        // settings are not picked up by this property.
-        if (String.IsNullOrEmpty(fl)) {
+        // Built once from the installation settings and cached in entityConnectionString; later
+        // changes to those settings are not picked up by this property.
+        if (String.IsNullOrEmpty(entityConnectionString)) {
           var sqlBuilder = new SqlConnectionStringBuilder
                   {
                       DataSource = DBInstallationFacad.InstanceName,
@@ -151,10 +151,10 @@ namespace ServerMonitoring.Common.Services {
                             Metadata = String.Format(@"res://*/JALNOTOServerMonitoring.DataModels.csdl|res://*/JALNOTOServerMonitoring.DataModels.ssdl|res://*/JALNOTOServerMonitoring.DataModels.msl")
                         };
 
-          fl = builder.ToString();
+          entityConnectionString = builder.ToString();
         }
 
-        return fl;
+        return entityConnectionString;
       }
     }
 
@@ -283,7 +283,7 @@ namespace ServerMonitoring.Common.Services {
             File.Delete(filepath);
           }
           catch (Exception) {
-            fh.Error(@"JALNOTOMonitoringService.DeleteReportDataOnReportCreated 오류 파일 이름 바꾸기. " + filepath);
+            Log.Error(@"JALNOTOMonitoringService.DeleteReportDataOnReportCreated 오류 파일 이름 바꾸기. " + filepath);
           }
 
         if (File.Exists(wordFilepath))
@@ -291,7 +291,7 @@ namespace ServerMonitoring.Common.Services {
             File.Delete(wordFilepath);
           }
           catch (Exception) {
-            fh.Error(@"JALNOTOMonitoringService.DeleteReportDataOnReportCreated 오류 파일 이름 바꾸기. " + wordFilepath);
+            Log.Error(@"JALNOTOMonitoringService.DeleteReportDataOnReportCreated 오류 파일 이름 바꾸기. " + wordFilepath);
           }
 
         // Schedules are deleted before the report because they reference it by ReportId; both
@@ -311,74 +311,74 @@ namespace ServerMonitoring.Common.Services {
         Server server = GetServer(serverId);
         Int32 count = 0;
         try {
-          // Measurement rows are removed in batches of fk (5000) rows per statement, before the
-          // server row itself, because they reference it by ServerId.
-          count = context.DiskUsage.Where(p => p.ServerId == server.Id).Delete(p => p.BatchSize = fk);
+          // Measurement rows are removed in batches of DeleteBatchSize (5000) rows per statement,
+          // before the server row itself, because they reference it by ServerId.
+          count = context.DiskUsage.Where(p => p.ServerId == server.Id).Delete(p => p.BatchSize = DeleteBatchSize);
         }
         catch (Exception ex) {
-          fh.Error(@"DBInstallationFacad.DeleteServerData 오류 디스크 사용량 데이터 삭제", ex);
+          Log.Error(@"DBInstallationFacad.DeleteServerData 오류 디스크 사용량 데이터 삭제", ex);
           // Rethrowing with "throw ex" resets the stack trace to this line; the remaining deletes
           // are skipped but rows already bulk-deleted stay deleted, since these calls run
           // immediately and not in SaveChanges.
           throw ex;
         }
 
-        fh.Debug(String.Format(@"DBInstallationFacad.DeleteServerData {0} ", count));
+        Log.Debug(String.Format(@"DBInstallationFacad.DeleteServerData {0} ", count));
         try {
-          count = context.NetWorkUsage.Where(p => p.ServerId == server.Id).Delete(p => p.BatchSize = fk);
+          count = context.NetWorkUsage.Where(p => p.ServerId == server.Id).Delete(p => p.BatchSize = DeleteBatchSize);
         }
         catch (Exception ex) {
-          fh.Error(@"DBInstallationFacad.DeleteServerData 오류 네트워크 사용 삭제", ex);
+          Log.Error(@"DBInstallationFacad.DeleteServerData 오류 네트워크 사용 삭제", ex);
           throw ex;
         }
 
-        fh.Debug(String.Format(@"DBInstallationFacad.DeleteServerData {0} ", count));
+        Log.Debug(String.Format(@"DBInstallationFacad.DeleteServerData {0} ", count));
         try {
-          count = context.Performance.Where(p => p.ServerId == server.Id).Delete(p => p.BatchSize = fk);
+          count = context.Performance.Where(p => p.ServerId == server.Id).Delete(p => p.BatchSize = DeleteBatchSize);
         }
         catch (Exception ex) {
-          fh.Error(@"DBInstallationFacad.DeleteServerData 오류 프로세스 성능 데이터 삭제", ex);
+          Log.Error(@"DBInstallationFacad.DeleteServerData 오류 프로세스 성능 데이터 삭제", ex);
           throw ex;
         }
 
-        fh.Debug(String.Format(@"DBInstallationFacad.DeleteServerData {0} ", count));
+        Log.Debug(String.Format(@"DBInstallationFacad.DeleteServerData {0} ", count));
 
         try {
-          count = context.UseOfProcess.Where(p => p.ServerId == server.Id).Delete(p => p.BatchSize = fk);
+          count = context.UseOfProcess.Where(p => p.ServerId == server.Id).Delete(p => p.BatchSize = DeleteBatchSize);
         }
         catch (Exception ex) {
-          fh.Error(@"DBInstallationFacad.DeleteServerData 오류 프로세스 사용 삭제", ex);
+          Log.Error(@"DBInstallationFacad.DeleteServerData 오류 프로세스 사용 삭제", ex);
           throw ex;
         }
 
-        fh.Debug(String.Format(@"DBInstallationFacad.DeleteServerData {0} ", count));
+        Log.Debug(String.Format(@"DBInstallationFacad.DeleteServerData {0} ", count));
 
         try {
-          count = context.AlertWarning.Where(p => p.ServerId == server.Id).Delete(p => p.BatchSize = fk);
+          count = context.AlertWarning.Where(p => p.ServerId == server.Id).Delete(p => p.BatchSize = DeleteBatchSize);
         }
         catch (Exception ex) {
-          fh.Error(@"DBInstallationFacad.DeleteServerData 오류 서버 경고 삭제", ex);
+          Log.Error(@"DBInstallationFacad.DeleteServerData 오류 서버 경고 삭제", ex);
           throw ex;
         }
 
-        fh.Debug(String.Format(@"DBInstallationFacad.DeleteServerData {0} ", count));
+        Log.Debug(String.Format(@"DBInstallationFacad.DeleteServerData {0} ", count));
 
         try {
           count = context.AlertServerAssignment.Where(p => p.ServerId == server.Id).Delete();
         }
         catch (Exception ex) {
-          fh.Error(@"DBInstallationFacad.DeleteServerData 오류 서버 경고 작업 삭제", ex);
+          Log.Error(@"DBInstallationFacad.DeleteServerData 오류 서버 경고 작업 삭제", ex);
           throw ex;
         }
 
-        fh.Debug(String.Format(@"DBInstallationFacad.DeleteServerData {0} ", count));
+        Log.Debug(String.Format(@"DBInstallationFacad.DeleteServerData {0} ", count));
         try {
           // A stub entity with only the key is attached as Deleted, so the server row is removed
           // by the SaveChanges below without loading it into this context.
           context.Entry(new Server {Id = server.Id}).State = EntityState.Deleted;
         }
         catch (Exception exception) {
-          fh.Error(@"DBInstallationFacad.DeleteServerData 오류 실행 서버 엔터티 삭제: " + server?.Name, exception);
+          Log.Error(@"DBInstallationFacad.DeleteServerData 오류 실행 서버 엔터티 삭제: " + server?.Name, exception);
           throw exception;
         }
 
@@ -393,51 +393,51 @@ namespace ServerMonitoring.Common.Services {
         Website website = GetWebsite(name);
         Int32 count = 0;
         try {
-          // Dependent rows go first and in batches of fk (5000), then the assignments, then the
-          // website row through a key-only stub at SaveChanges.
-          count = context.WebResponse.Where(p => p.WebsiteId == website.Id).Delete(p => p.BatchSize = fk);
+          // Dependent rows go first and in batches of DeleteBatchSize (5000), then the assignments,
+          // then the website row through a key-only stub at SaveChanges.
+          count = context.WebResponse.Where(p => p.WebsiteId == website.Id).Delete(p => p.BatchSize = DeleteBatchSize);
         }
         catch (Exception ex) {
-          fh.Error(@"DBInstallationFacad.DeleteWebSiteData 응답 웹 사이트 삭제", ex);
+          Log.Error(@"DBInstallationFacad.DeleteWebSiteData 응답 웹 사이트 삭제", ex);
           throw ex;
         }
 
-        fh.Debug(String.Format(@"DBInstallationFacad.DeleteWebSiteData {0} ", count));
+        Log.Debug(String.Format(@"DBInstallationFacad.DeleteWebSiteData {0} ", count));
 
         try {
-          count = context.WebsiteAlertWarning.Where(p => p.WebsiteId == website.Id).Delete(p => p.BatchSize = fk);
+          count = context.WebsiteAlertWarning.Where(p => p.WebsiteId == website.Id).Delete(p => p.BatchSize = DeleteBatchSize);
         }
         catch (Exception ex) {
-          fh.Error(@"DBInstallationFacad.DeleteServerData 오류 서버 경고 삭제", ex);
+          Log.Error(@"DBInstallationFacad.DeleteServerData 오류 서버 경고 삭제", ex);
           throw ex;
         }
 
-        fh.Debug(String.Format(@"DBInstallationFacad.DeleteServerData {0} ", count));
+        Log.Debug(String.Format(@"DBInstallationFacad.DeleteServerData {0} ", count));
 
         try {
-          count = context.WebsiteAlertHistory.Where(p => p.WebsiteId == website.Id).Delete(p => p.BatchSize = fk);
+          count = context.WebsiteAlertHistory.Where(p => p.WebsiteId == website.Id).Delete(p => p.BatchSize = DeleteBatchSize);
         }
         catch (Exception ex) {
-          fh.Error(@"DBInstallationFacad.DeleteServerData 오류 웹 사이트 삭제", ex);
+          Log.Error(@"DBInstallationFacad.DeleteServerData 오류 웹 사이트 삭제", ex);
           throw ex;
         }
 
-        fh.Debug(String.Format(@"DBInstallationFacad.DeleteServerData {0} ", count));
+        Log.Debug(String.Format(@"DBInstallationFacad.DeleteServerData {0} ", count));
 
         try {
           count = context.AlertWebsiteAssignment.Where(p => p.WebsiteId == website.Id).Delete();
         }
         catch (Exception ex) {
-          fh.Error(@"DBInstallationFacad.DeleteWebSiteData 오류 웹 삭제 경고 가정", ex);
+          Log.Error(@"DBInstallationFacad.DeleteWebSiteData 오류 웹 삭제 경고 가정", ex);
           throw ex;
         }
 
-        fh.Debug(String.Format(@"DBInstallationFacad.DeleteServerData {0} ", count));
+        Log.Debug(String.Format(@"DBInstallationFacad.DeleteServerData {0} ", count));
         try {
           context.Entry(new Website {Id = website.Id}).State = EntityState.Deleted;
         }
         catch (Exception ex) {
-          fh.Error(@"DBInstallationFacad.DeleteServerData 오류 웹 사이트 엔터티 삭제: " + name, ex);
+          Log.Error(@"DBInstallationFacad.DeleteServerData 오류 웹 사이트 엔터티 삭제: " + name, ex);
           throw ex;
         }
 
@@ -452,11 +452,11 @@ namespace ServerMonitoring.Common.Services {
         try {
           // Deletes only usage rows whose process is blacklisted; errors are logged and swallowed,
           // so callers are not told when nothing was removed.
-          Int32 count = context.Process.Where(p => p.IsBlacklisted).Join(context.UseOfProcess, p => (Int16?)p.Id, useOfProcess => useOfProcess.ProcessId, (process, useOfProcess) => useOfProcess).Delete(p => p.BatchSize = fk);
-          fh.Info(String.Format(@"JALNOTOServerMonitoring.Common.Facades.DBInstallationFacad.DeleteDataOnProcessWasAddedInBlacklist 작업 항목 {0} ", count));
+          Int32 count = context.Process.Where(p => p.IsBlacklisted).Join(context.UseOfProcess, p => (Int16?)p.Id, useOfProcess => useOfProcess.ProcessId, (process, useOfProcess) => useOfProcess).Delete(p => p.BatchSize = DeleteBatchSize);
+          Log.Info(String.Format(@"JALNOTOServerMonitoring.Common.Facades.DBInstallationFacad.DeleteDataOnProcessWasAddedInBlacklist 작업 항목 {0} ", count));
         }
         catch (Exception exception) {
-          fh.Error(@"JALNOTOServerMonitoring.Common.Facades.DBInstallationFacad.DeleteDataOnProcessWasAddedInBlacklist 오류가 발생했습니다", exception);
+          Log.Error(@"JALNOTOServerMonitoring.Common.Facades.DBInstallationFacad.DeleteDataOnProcessWasAddedInBlacklist 오류가 발생했습니다", exception);
         }
 
         context.SaveChanges();
@@ -683,13 +683,13 @@ namespace ServerMonitoring.Common.Services {
             // disposed.
             SqlDataReader reader = cmd.ExecuteReader();
             if (!reader.Read()) {
-              fh.Error(@"CommandHelper.ReadDBDataFile SQL을 쿼리하여 django_migrations 행을 선택합니다. 결과를 읽을 수 없습니다.");
+              Log.Error(@"CommandHelper.ReadDBDataFile SQL을 쿼리하여 django_migrations 행을 선택합니다. 결과를 읽을 수 없습니다.");
               return String.Empty;
             }
             var name = reader[@"physical_name"].ToString();
             var fileType = reader[@"type_desc"].ToString();
-            fh.Debug(@"CommandHelper.ReadDBDataFile 물리적 이름 " + name);
-            fh.Debug(@"CommandHelper.ReadDBDataFile 유형 설명 " + fileType);
+            Log.Debug(@"CommandHelper.ReadDBDataFile 물리적 이름 " + name);
+            Log.Debug(@"CommandHelper.ReadDBDataFile 유형 설명 " + fileType);
             var finalFileName = name + @" 는(은) " + fileType;
             // Only the first row of the query is used.
             Cache.Add(key, finalFileName, DateTime.UtcNow.AddDays(1.0));
@@ -698,7 +698,7 @@ namespace ServerMonitoring.Common.Services {
         }
       }
       catch (Exception e) {
-        fh.Error(@"CommandHelper.ReadDBDataFile sql 데이터를 읽을 수 없습니다 ", e);
+        Log.Error(@"CommandHelper.ReadDBDataFile sql 데이터를 읽을 수 없습니다 ", e);
         return String.Empty;
       }
     }
@@ -715,7 +715,7 @@ namespace ServerMonitoring.Common.Services {
 
             using (SqlDataReader reader = cmd.ExecuteReader()) {
               if (!reader.Read()) {
-                fh.Error(@"CommandHelper.ReadDBVersion는 SQL을 쿼리하여 django_migrations 행을 선택합니다. 결과를 읽을 수 없습니다.");
+                Log.Error(@"CommandHelper.ReadDBVersion는 SQL을 쿼리하여 django_migrations 행을 선택합니다. 결과를 읽을 수 없습니다.");
                 // An empty result returns null, while an exception returns the "unknown version"
                 // text, so callers must handle both.
                 return null;
@@ -726,7 +726,7 @@ namespace ServerMonitoring.Common.Services {
         }
       }
       catch (Exception e) {
-        fh.Error(@"CommandHelper.ReadDBVersion sql 데이터를 읽을 수 없습니다", e);
+        Log.Error(@"CommandHelper.ReadDBVersion sql 데이터를 읽을 수 없습니다", e);
       }
 
       return result;
@@ -753,7 +753,7 @@ namespace ServerMonitoring.Common.Services {
         }
       }
       catch (Exception e) {
-        fh.Error(@"CommandHelper.ReadDBActualSize sql 데이터를 읽을 수 없습니다. ", e);
+        Log.Error(@"CommandHelper.ReadDBActualSize sql 데이터를 읽을 수 없습니다. ", e);
         return -1;
       }
     }
@@ -768,18 +768,18 @@ namespace ServerMonitoring.Common.Services {
 
             object result = command.ExecuteScalar();
             if (result == null || result == DBNull.Value) {
-              fh.Error(@"CommandHelper.ReadDBVersion는 SQL을 쿼리하여 django_migrations 행을 선택합니다. 결과를 읽을 수 없습니다.");
+              Log.Error(@"CommandHelper.ReadDBVersion는 SQL을 쿼리하여 django_migrations 행을 선택합니다. 결과를 읽을 수 없습니다.");
               return null;
             }
             decimal size = Convert.ToDecimal(result);
-            fh.Debug(@"CommandHelper.ReadDBLogSize Size " + size + @" MB");
+            Log.Debug(@"CommandHelper.ReadDBLogSize Size " + size + @" MB");
             return size;
           }
         }
       }
       catch
         (Exception e) {
-        fh.Error(@"CommandHelper.ReadDBLogSize SQL 데이터를 읽을 수 없습니다", e);
+        Log.Error(@"CommandHelper.ReadDBLogSize SQL 데이터를 읽을 수 없습니다", e);
         return null;
       }
     }
@@ -820,26 +820,26 @@ namespace ServerMonitoring.Common.Services {
           return;
         }
 
-        fh.Debug(@"CommandHelper.LaunchCleaningData 날짜 시간 " + dateTime);
+        Log.Debug(@"CommandHelper.LaunchCleaningData 날짜 시간 " + dateTime);
 
         context.Database.CommandTimeout = 5 * 60 * 1000;
 
         // Each count is a separate query before its delete, so it only logs roughly how many rows
         // were removed; the delete itself runs at once, without SaveChanges.
         var countProcessUsages = context.UseOfProcess.Where(p => p.Date < dateTime).AsNoTracking().Count();
-        fh.Debug(String.Format(@"CommandHelper.LaunchCleaningData 작업 항목 {0} 처리 사용량 삭제. ", countProcessUsages));
+        Log.Debug(String.Format(@"CommandHelper.LaunchCleaningData 작업 항목 {0} 처리 사용량 삭제. ", countProcessUsages));
         context.UseOfProcess.Where(p => p.Date < dateTime).Delete();
 
         var countNetwork = context.NetWorkUsage.Where(p => p.Date < dateTime).AsNoTracking().Count();
-        fh.Debug(String.Format(@"CommandHelper.LaunchCleaningData {0} 네트워크 사용량 엔터티를 삭제합니다 ", countNetwork));
+        Log.Debug(String.Format(@"CommandHelper.LaunchCleaningData {0} 네트워크 사용량 엔터티를 삭제합니다 ", countNetwork));
         context.NetWorkUsage.Where(p => p.Date < dateTime).Delete();
 
         var countWebResponse = context.WebResponse.Where(p => p.Date < dateTime).AsNoTracking().Count();
-        fh.Debug(String.Format(@"CommandHelper.LaunchCleaningData 응답 시간 개수 {0} 웹 응답 엔터티를 삭제합니다", countWebResponse));
+        Log.Debug(String.Format(@"CommandHelper.LaunchCleaningData 응답 시간 개수 {0} 웹 응답 엔터티를 삭제합니다", countWebResponse));
         context.WebResponse.Where(p => p.Date < dateTime).Delete();
 
         var countPerformance = context.Performance.Where(p => p.Date < dateTime).AsNoTracking().Count();
-        fh.Debug(String.Format(@"CommandHelper.LaunchCleaningData 작업 항목 {0} 성능 엔터티 삭제. ", countPerformance));
+        Log.Debug(String.Format(@"CommandHelper.LaunchCleaningData 작업 항목 {0} 성능 엔터티 삭제. ", countPerformance));
         context.Performance.Where(p => p.Date < dateTime).Delete();
       }
     }
@@ -853,25 +853,25 @@ namespace ServerMonitoring.Common.Services {
       using (ServerMonitoringEntities context = new ServerMonitoringEntities(EntityConnectionString)) {
         context.Database.CommandTimeout = 5 * 60 * 1000;
         Int32 count = context.UseOfProcess.AsNoTracking().Count();
-        fh.Debug(String.Format(@"CommandHelper.LaunchCleaningData 작업 항목 {0} 처리 사용량 삭제. ", Convert.ToInt32(ratio * count)));
-        context.UseOfProcess.OrderBy(p => p.Date).Take(Convert.ToInt32(ratio * count)).Delete(p => p.BatchSize = fk);
+        Log.Debug(String.Format(@"CommandHelper.LaunchCleaningData 작업 항목 {0} 처리 사용량 삭제. ", Convert.ToInt32(ratio * count)));
+        context.UseOfProcess.OrderBy(p => p.Date).Take(Convert.ToInt32(ratio * count)).Delete(p => p.BatchSize = DeleteBatchSize);
 
         Int32 count1 = context.NetWorkUsage.AsNoTracking().Count();
-        fh.Debug(String.Format(@"CommandHelper.LaunchCleaningData {0} 네트워크 사용량 엔터티를 삭제합니다 ", Convert.ToInt32(ratio * count1)));
-        context.NetWorkUsage.OrderBy(p => p.Date).Take(Convert.ToInt32(ratio * count1)).Delete(p => p.BatchSize = fk);
+        Log.Debug(String.Format(@"CommandHelper.LaunchCleaningData {0} 네트워크 사용량 엔터티를 삭제합니다 ", Convert.ToInt32(ratio * count1)));
+        context.NetWorkUsage.OrderBy(p => p.Date).Take(Convert.ToInt32(ratio * count1)).Delete(p => p.BatchSize = DeleteBatchSize);
 
         Int32 count2 = context.WebResponse.AsNoTracking().Count();
-        fh.Debug(String.Format(@"CommandHelper.LaunchCleaningData 응답 시간 개수 {0} 웹 응답 엔터티를 삭제합니다", Convert.ToInt32(ratio * count2)));
-        context.WebResponse.OrderBy(p => p.Date).Take(Convert.ToInt32(ratio * count2)).Delete(p => p.BatchSize = fk);
+        Log.Debug(String.Format(@"CommandHelper.LaunchCleaningData 응답 시간 개수 {0} 웹 응답 엔터티를 삭제합니다", Convert.ToInt32(ratio * count2)));
+        context.WebResponse.OrderBy(p => p.Date).Take(Convert.ToInt32(ratio * count2)).Delete(p => p.BatchSize = DeleteBatchSize);
 
         Int32 count3 = context.Performance.AsNoTracking().Count();
-        fh.Debug(String.Format(@"CommandHelper.LaunchCleaningData 작업 항목 {0} 성능 엔터티 삭제. ", Convert.ToInt32(ratio * count3)));
-        context.Performance.OrderBy(p => p.Date).Take(Convert.ToInt32(ratio * count3)).Delete(p => p.BatchSize = fk);
+        Log.Debug(String.Format(@"CommandHelper.LaunchCleaningData 작업 항목 {0} 성능 엔터티 삭제. ", Convert.ToInt32(ratio * count3)));
+        context.Performance.OrderBy(p => p.Date).Take(Convert.ToInt32(ratio * count3)).Delete(p => p.BatchSize = DeleteBatchSize);
       }
     }
 
     public static void ClearAllTables() {
-      fh.Debug(@"DBInstallationFacad.락 모든 테이블에서 데이터를 지우는 수업");
+      Log.Debug(@"DBInstallationFacad.락 모든 테이블에서 데이터를 지우는 수업");
       using (ServerMonitoringEntities context = new ServerMonitoringEntities(EntityConnectionString)) {
         // 10 * 60 * 1000 seconds; the stored procedure runs without an enclosing transaction, so a
         // failure partway keeps whatever it already cleared.
