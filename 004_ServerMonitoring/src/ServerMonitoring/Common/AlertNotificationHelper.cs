@@ -73,7 +73,7 @@ namespace ServerMonitoring.Common
                     context.AlertWarning.Attach(alertWarning);
                     context.Entry(alertWarning).State = System.Data.Entity.EntityState.Modified;
                     //Add to history
-                    var severName = DatabaseService.GetServer(serverId);
+                    var server = DatabaseService.GetServer(serverId);
                     var alertName = GetAlertTypeTranslated(alert, DatabaseService.GetAlertType((int)alert.Type));
                     var history = new AlertHistory
                     {
@@ -82,14 +82,14 @@ namespace ServerMonitoring.Common
                         AlertName = alertName,
                         AlertTypeId = alert.Type,
                         ServerId = serverId,
-                        ServerName = severName.Name
+                        ServerName = server.Name
                     };
                     // The history row is saved before any message goes out, so a failing channel
                     // cannot lead to a second alert for the same episode.
                     context.AlertHistory.Add(history);
                     context.SaveChanges();
                     //Send notification
-                    var serverInfo = !string.IsNullOrEmpty(severName.Alias) ? severName.Alias + Lang.LeftQuotationMark + severName.Name + Lang.RightQuotationMark : severName.Name;
+                    var serverInfo = !string.IsNullOrEmpty(server.Alias) ? server.Alias + Lang.LeftQuotationMark + server.Name + Lang.RightQuotationMark : server.Name;
                     string? subject = Lang.Translate(Messages.ResourceFileName, Messages.AlertStarts);
                     var body = GetBodyMessage(alert, serverInfo);
                     // The same text goes to email, SMS and Teams.
@@ -154,8 +154,8 @@ namespace ServerMonitoring.Common
                     context.SaveChanges();
 
                     //Send email
-                    var severName = DatabaseService.GetServer(serverId);
-                    var serverInfo = !string.IsNullOrEmpty(severName.Alias) ? severName.Alias + Lang.LeftQuotationMark + severName.Name + Lang.RightQuotationMark : severName.Name;
+                    var server = DatabaseService.GetServer(serverId);
+                    var serverInfo = !string.IsNullOrEmpty(server.Alias) ? server.Alias + Lang.LeftQuotationMark + server.Name + Lang.RightQuotationMark : server.Name;
                     string subject = Lang.Translate(Messages.ResourceFileName, Messages.AlertHasBeenSolved) + Lang.Space + GetBodyMessage(alert, serverInfo);
                     string footerMessageHtml = GetFooterMessage();
                     if (!string.IsNullOrEmpty(alert.Email) && alert.IsEmailEnabled)
@@ -495,8 +495,8 @@ namespace ServerMonitoring.Common
                 case AlertTypeEnum.ActiveUsers:
                     // ActiveUsers fills the comparison placeholder with a translated phrase first,
                     // so the generic replacement below finds nothing left to replace.
-                    var minorThan = alert.ThresholdOrder ? Lang.Translate(Messages.ResourceFileName, Messages.GreaterThanKey) : Lang.Translate(Messages.ResourceFileName, Messages.LessThanKey);
-                    textTrans = Lang.Translate(Messages.ResourceFileName, Messages.GetMessageActiveUsers).Replace(Messages.FieldThresholdOrder, minorThan);
+                    var thresholdOrderText = alert.ThresholdOrder ? Lang.Translate(Messages.ResourceFileName, Messages.GreaterThanKey) : Lang.Translate(Messages.ResourceFileName, Messages.LessThanKey);
+                    textTrans = Lang.Translate(Messages.ResourceFileName, Messages.GetMessageActiveUsers).Replace(Messages.FieldThresholdOrder, thresholdOrderText);
                     break;
                 case AlertTypeEnum.Cpu:
                     textTrans = Lang.Translate(Messages.ResourceFileName, Messages.GetMessageCpu);
@@ -649,8 +649,8 @@ namespace ServerMonitoring.Common
                     context.Entry(alertHistory).State = System.Data.Entity.EntityState.Modified;
                     context.SaveChanges();
                     //Send email
-                    var severName = DatabaseService.GetWebsite(websiteId);
-                    string subject = Lang.Translate(Messages.ResourceFileName, Messages.AlertHasBeenSolved) + GetBodyMessage(alert, severName.Name);
+                    var website = DatabaseService.GetWebsite(websiteId);
+                    string subject = Lang.Translate(Messages.ResourceFileName, Messages.AlertHasBeenSolved) + GetBodyMessage(alert, website.Name);
                     string footerMessageHtml = GetFooterMessage();
                     if (!string.IsNullOrEmpty(alert.Email) && alert.IsEmailEnabled)
                     {

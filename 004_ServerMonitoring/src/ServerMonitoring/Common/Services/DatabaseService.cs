@@ -468,17 +468,17 @@ namespace ServerMonitoring.Common.Services {
         // Reuses an existing alert only when email (null treated as empty), delay, threshold,
         // threshold order and type all match; the whole Alert table is loaded into memory for this
         // comparison, so cost grows with the number of alerts.
-        Alert server = context.Alert.AsNoTracking().ToList().Where(existing => (existing.Email ?? string.Empty).Equals(alert.Email ?? string.Empty) && existing.MinutesBeforeFiring.Equals(alert.MinutesBeforeFiring) && existing.Threshold.Equals(alert.Threshold) && existing.ThresholdOrder.Equals(alert.ThresholdOrder) && existing.Type.Equals(alert.Type)).FirstOrDefault();
-        if (server != null) {
+        Alert existingAlert = context.Alert.AsNoTracking().ToList().Where(existing => (existing.Email ?? string.Empty).Equals(alert.Email ?? string.Empty) && existing.MinutesBeforeFiring.Equals(alert.MinutesBeforeFiring) && existing.Threshold.Equals(alert.Threshold) && existing.ThresholdOrder.Equals(alert.ThresholdOrder) && existing.Type.Equals(alert.Type)).FirstOrDefault();
+        if (existingAlert != null) {
           var assignments = new List<AlertServerAssignment>();
           foreach (var value in serverIds) {
             // Skips servers already assigned to the matched alert, so repeated calls with the same
             // ids add no duplicate assignments. Duplicates inside serverIds itself are not
             // filtered here.
-            if (!context.AlertServerAssignment.AsNoTracking().Any(s => s.AlertId.Equals(server.Id) && s.ServerId.Equals(value))) {
+            if (!context.AlertServerAssignment.AsNoTracking().Any(s => s.AlertId.Equals(existingAlert.Id) && s.ServerId.Equals(value))) {
               var assignment = new AlertServerAssignment
                                {
-                                   AlertId = server.Id,
+                                   AlertId = existingAlert.Id,
                                    ServerId = value
                                };
               assignments.Add(assignment);
@@ -515,12 +515,12 @@ namespace ServerMonitoring.Common.Services {
       using (ServerMonitoringEntities context = new ServerMonitoringEntities(EntityConnectionString)) {
         // Same match rule as AddServerAlert, except this query is tracked, so matched alerts are
         // attached to the context before the final SaveChanges.
-        Alert website = context.Alert.ToList().Where(existing => (existing.Email ?? string.Empty).Equals(alert.Email ?? string.Empty) && existing.MinutesBeforeFiring.Equals(alert.MinutesBeforeFiring) && existing.Threshold.Equals(alert.Threshold) && existing.ThresholdOrder.Equals(alert.ThresholdOrder) && existing.Type.Equals(alert.Type)).FirstOrDefault();
-        if (website != null) {
+        Alert existingAlert = context.Alert.ToList().Where(existing => (existing.Email ?? string.Empty).Equals(alert.Email ?? string.Empty) && existing.MinutesBeforeFiring.Equals(alert.MinutesBeforeFiring) && existing.Threshold.Equals(alert.Threshold) && existing.ThresholdOrder.Equals(alert.ThresholdOrder) && existing.Type.Equals(alert.Type)).FirstOrDefault();
+        if (existingAlert != null) {
           var list = new List<AlertWebsiteAssignment>();
           foreach (Int32 value in websiteIds) {
-            if (!context.AlertWebsiteAssignment.AsNoTracking().Any(w => w.AlertId.Equals(website.Id) && w.WebsiteId.Equals(value))) {
-              AlertWebsiteAssignment assignment = new AlertWebsiteAssignment {AlertId = website.Id, WebsiteId = value};
+            if (!context.AlertWebsiteAssignment.AsNoTracking().Any(w => w.AlertId.Equals(existingAlert.Id) && w.WebsiteId.Equals(value))) {
+              AlertWebsiteAssignment assignment = new AlertWebsiteAssignment {AlertId = existingAlert.Id, WebsiteId = value};
               list.Add(assignment);
             }
           }
