@@ -63,8 +63,8 @@ public class NetworkController : Controller
             {
                 using (X509Certificate2 x509 = new X509Certificate2(server.Certificate))
                 {
-                    Signing singing = new Signing(x509, request.Message);
-                    if (singing.Verify(request.Signature) == false)
+                    Signing signing = new Signing(x509, request.Message);
+                    if (signing.Verify(request.Signature) == false)
                     {
                         log.Error("Failed to validate signature from agent: " + server.Id);
                         return StatusCode(403);

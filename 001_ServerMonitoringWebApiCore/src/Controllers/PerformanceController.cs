@@ -48,8 +48,8 @@ public class PerformanceController : Controller
             {
                 using (X509Certificate2 x509 = new X509Certificate2(agent.Certificate))
                 {
-                    Signing singing = new Signing(x509, request.Message);
-                    if (singing.Verify(request.Signature) == false)
+                    Signing signing = new Signing(x509, request.Message);
+                    if (signing.Verify(request.Signature) == false)
                     {
                         log.Error("Failed to validate signature from agent: " + firstmeasure.ServerId);
                         return StatusCode(403);
@@ -136,8 +136,8 @@ public class PerformanceController : Controller
             {
                 using (X509Certificate2 x509 = new X509Certificate2(agent.Certificate))
                 {
-                    Signing singing = new Signing(x509, request.Message);
-                    if (singing.Verify(request.Signature) == false)
+                    Signing signing = new Signing(x509, request.Message);
+                    if (signing.Verify(request.Signature) == false)
                     {
                         log.Error("Failed to validate signature from agent: " + serverId);
                         return StatusCode(403);

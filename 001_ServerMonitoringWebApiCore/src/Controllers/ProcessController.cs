@@ -60,8 +60,8 @@ public class ProcessController : Controller
                 {
                     using (X509Certificate2 x509 = new X509Certificate2(server.Certificate))
                     {
-                        Signing singing = new Signing(x509, request.Message);
-                        if (singing.Verify(request.Signature) == false)
+                        Signing signing = new Signing(x509, request.Message);
+                        if (signing.Verify(request.Signature) == false)
                         {
                             log.Error("Failed to validate signature from agent: " + processDto.Id);
                             return StatusCode(403);
@@ -132,8 +132,8 @@ public class ProcessController : Controller
             {
                 using (X509Certificate2 x509 = new X509Certificate2(server.Certificate))
                 {
-                    Signing singing = new Signing(x509, request.Message);
-                    if (singing.Verify(request.Signature) == false)
+                    Signing signing = new Signing(x509, request.Message);
+                    if (signing.Verify(request.Signature) == false)
                     {
                         log.Error("Failed to validate signature from agent: " + useProcess.ServerId);
                         return StatusCode(403);
@@ -200,8 +200,8 @@ public class ProcessController : Controller
             {
                 using (X509Certificate2 x509 = new X509Certificate2(server.Certificate))
                 {
-                    Signing singing = new Signing(x509, request.Message);
-                    if (singing.Verify(request.Signature) == false)
+                    Signing signing = new Signing(x509, request.Message);
+                    if (signing.Verify(request.Signature) == false)
                     {
                         log.Error("Failed to validate signature from agent: " + useProcesses[0].ServerId);
                         return StatusCode(403);
