@@ -165,8 +165,8 @@ public class ProcessController : Controller
                     SessionId = useProcess.SessionId,
                     CpuUsage = useProcess.CpuUsed,
                     MemoryUsage = useProcess.MemoryUsed,
-                    BytesInPerSecond = (float)useProcess.BytesIn,
-                    BytesOutPerSecond = (float)useProcess.BytesOut,
+                    BytesInPerSecond = useProcess.BytesIn,
+                    BytesOutPerSecond = useProcess.BytesOut,
                 });
                 db.SaveChanges();
             }
@@ -234,8 +234,8 @@ public class ProcessController : Controller
                     SessionId = a.SessionId,
                     CpuUsage = float.IsInfinity(a.CpuUsed) || float.IsNaN(a.CpuUsed) ? 0f : a.CpuUsed,
                     MemoryUsage = float.IsInfinity(a.MemoryUsed) || float.IsNaN(a.MemoryUsed) ? 0f : a.MemoryUsed,
-                    BytesInPerSecond = (float)a.BytesIn,
-                    BytesOutPerSecond = (float)a.BytesOut,
+                    BytesInPerSecond = a.BytesIn,
+                    BytesOutPerSecond = a.BytesOut,
                 }));
                 db.SaveChanges();
             }

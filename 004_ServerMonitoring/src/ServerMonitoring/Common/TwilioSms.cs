@@ -93,10 +93,9 @@ namespace ServerMonitoring.Common
                 // TwilioClient.Init stores the credentials in process-wide static state.
                 // Concurrent sends with different settings share that state.
                 TwilioClient.Init(settings.AccountId, settings.AuthToken);
-                string body = messageBody;
                 PhoneNumber fromNumber = new PhoneNumber(settings.TwilioPhoneNumber);
                 // A null pathAccountSid makes the request use the account given to Init.
-                message = MessageResource.Create(new PhoneNumber(settings.RecipientPhoneNumber), pathAccountSid: null, from: fromNumber, messagingServiceSid: null, body: body);
+                message = MessageResource.Create(new PhoneNumber(settings.RecipientPhoneNumber), pathAccountSid: null, from: fromNumber, messagingServiceSid: null, body: messageBody);
 
                 Log.Debug(b.z.롿뢲() + settings.RecipientPhoneNumber + b.z.롿롓() + message.Sid);
             }

@@ -416,7 +416,7 @@ namespace ServerMonitoring.Common
                 throw new IOException(StringTable.DriveNotReadyPrefix() + driveName + StringTable.DriveNotReadySuffix());
             }
             // Converts bytes to MiB: a 500 GiB drive (536870912000 bytes) gives 512000.
-            return (decimal)((double)driveInfo.TotalSize / Math.Pow(1024.0, 2.0));
+            return (decimal)(driveInfo.TotalSize / Math.Pow(1024.0, 2.0));
         }
 
         public void CreateArchive(string folderToZipPath, string zipDestination, string password)

@@ -148,7 +148,7 @@ namespace ServerMonitoring.Common.Services {
                         {
                             Provider = "System.Data.SqlClient",
                             ProviderConnectionString = sqlConnectionString + ";multipleactiveresultsets=True;App=EntityFramework",
-                            Metadata = String.Format(@"res://*/JALNOTOServerMonitoring.DataModels.csdl|res://*/JALNOTOServerMonitoring.DataModels.ssdl|res://*/JALNOTOServerMonitoring.DataModels.msl")
+                            Metadata = @"res://*/JALNOTOServerMonitoring.DataModels.csdl|res://*/JALNOTOServerMonitoring.DataModels.ssdl|res://*/JALNOTOServerMonitoring.DataModels.msl"
                         };
 
           entityConnectionString = builder.ToString();
