@@ -72,7 +72,7 @@ internal static class Helpers
             //store new agent data to file
             AgentConfig.Current.AgentName = joinRequest.AgentName;
             AgentConfig.Current.MonitoringServer = reportingServer;
-            AgentConfig.Current.ToFile("agentconfig.json");
+            AgentConfig.Current.ToFile(AgentConfig.FileName);
         }
     }
 

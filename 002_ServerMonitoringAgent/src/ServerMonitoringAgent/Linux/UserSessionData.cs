@@ -112,25 +112,25 @@ internal static partial class Utils
             };
         }
 
-        var records2 = new Dictionary<string, UserSessionData>();
+        var sessionsByUser = new Dictionary<string, UserSessionData>();
         foreach (var e in records)
         {
-            if (!records2.ContainsKey(e.User))
+            if (!sessionsByUser.ContainsKey(e.User))
             {
-                records2.Add(e.User, new UserSessionData());
+                sessionsByUser.Add(e.User, new UserSessionData());
             }
 
             // One entry per user, so SessionId ends as the session of that user's last process in
             // ps order.
-            records2[e.User].SessionId = int.Parse(e.SessionId);
+            sessionsByUser[e.User].SessionId = int.Parse(e.SessionId);
             // loginctl's session states: active (in the foreground), online (logged in, in the
             // background) and closing (logging out). A process with no session keeps the state.
-            records2[e.User].State = e.Status switch
+            sessionsByUser[e.User].State = e.Status switch
             {
                 "active" => SessionDataState.Active,
                 "online" => SessionDataState.Disconnected,
                 "closing" => SessionDataState.Resetting,
-                _ => records2[e.User].State
+                _ => sessionsByUser[e.User].State
             };
             long readIO = 0;
             long writeIO = 0;
@@ -139,7 +139,7 @@ internal static partial class Utils
                 readIO = diskIOStats[e.Pid].ReadIo;
                 writeIO = diskIOStats[e.Pid].WriteIo;
             }
-            records2[e.User].Processes.Add(new ProcessData
+            sessionsByUser[e.User].Processes.Add(new ProcessData
             {
                 Name = e.Command,
                 Cpu = (float)e.CpuUsage,
@@ -149,7 +149,7 @@ internal static partial class Utils
             });
         }
         var retValue = new List<UserSessionData>();
-        foreach (var p in records2)
+        foreach (var p in sessionsByUser)
         {
             // Every entry gets the same current UTC time, and State is copied unchanged from the
             // grouping entry.
@@ -208,7 +208,7 @@ internal static partial class Utils
                 StartInfo = stateInfo
             };
             stateProcess.Start();
-            var stateState = "unknown";
+            var state = "unknown";
             while (!stateProcess.StandardOutput.EndOfStream)
             {
                 var stateLine = stateProcess.StandardOutput.ReadLine().Split('=');
@@ -216,7 +216,7 @@ internal static partial class Utils
                 {
                     if (stateLine[0] == "State")
                     {
-                        stateState = stateLine[1];
+                        state = stateLine[1];
                     }
                 }
             }
@@ -225,7 +225,7 @@ internal static partial class Utils
             {
                 // Add throws if loginctl lists the same session ID twice; that is rethrown with
                 // the ID in the message.
-                retValue.Add(int.Parse(sessionID), stateState);
+                retValue.Add(int.Parse(sessionID), state);
             }catch(Exception)
             {
                 throw new Exception("failed to parse sessionID ; sessionID = " + sessionID);

@@ -81,11 +81,11 @@ namespace ServerMonitoringAgent.Linux
                 FailedDataHandler.SavePerformanceFailedData(perfsToSend);
             }
 
-            var sessionsToSendToPingForCpuCore = new List<UserSessionData>();
+            var userSessions = new List<UserSessionData>();
 
             try
             {
-                sessionsToSendToPingForCpuCore = Utils.GetUsersAndProcesses(BlacklistedProcesses);
+                userSessions = Utils.GetUsersAndProcesses(BlacklistedProcesses);
             }
             catch(Exception e)
             {
@@ -103,15 +103,14 @@ namespace ServerMonitoringAgent.Linux
 
                 // fetch not sent useOfProcess data
                 var useOfProcessDataFromFile = FailedDataHandler.LoadUseOfProcessData();
-                sessionsToSendToPingForCpuCore.AddRange(useOfProcessDataFromFile);
+                userSessions.AddRange(useOfProcessDataFromFile);
 
-                foreach (var user in sessionsToSendToPingForCpuCore)
+                foreach (var user in userSessions)
                 {
-                    var sp = user.UserName;
-                    short userId = InserGetUserId(Client, sp);
+                    short userId = InsertGetUserId(Client, user.UserName);
                     if (userId < 0)
                     {
-                        throw new Exception($"No user ID for {sp}");
+                        throw new Exception($"No user ID for {user.UserName}");
                     }
 
                     foreach (var process in user.Processes)
@@ -149,14 +148,13 @@ namespace ServerMonitoringAgent.Linux
             catch (Exception e)
             {
                 _logger.LogError(e, "Error while trying to insert data into UseOfProcess");
-                FailedDataHandler.SaveUseOfProcessFailedData(sessionsToSendToPingForCpuCore);
+                FailedDataHandler.SaveUseOfProcessFailedData(userSessions);
             }
 
             #endregion
 
             #region NetworkMeasure
-            var networkMeasureToSend = new List<NetworkMeasure>();
-            networkMeasureToSend = this.GetNetworkData();
+            var networkMeasureToSend = this.GetNetworkData();
 
             //Gets the measures of the failed calls
             var networkMeasures = FailedDataHandler.LoadNetworkUsageData();
@@ -230,7 +228,7 @@ namespace ServerMonitoringAgent.Linux
 
         }
 
-        private short InserGetUserId(HttpClient client, string user)
+        private short InsertGetUserId(HttpClient client, string user)
         {
             short id;
 
@@ -557,12 +555,11 @@ namespace ServerMonitoringAgent.Linux
 
         private void DoDiskUsageProbeData()
         {
-            var diskMeasure = new DiskUsageMeasure();
             var diskMeasures = new List<DiskUsageMeasure>();
 
             try
             {
-                diskMeasure = GetDiskUsageData();
+                var diskMeasure = GetDiskUsageData();
 
                 diskMeasures.Add(diskMeasure);
 
