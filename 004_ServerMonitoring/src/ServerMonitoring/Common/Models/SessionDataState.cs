@@ -8,7 +8,7 @@ namespace ServerMonitoring.Common.Models
         Active,
         //Indicates that the client is connected to a session, but has not logged on yet.	
         Connected,
-        //Indicates that the client session is in the process of connecting to a remote desktop session. This is an intermediate state of the di_sconnected session.
+        //Indicates that the client session is in the process of connecting to a remote desktop session. This is an intermediate state of the disconnected session.
         ConnectQuery,
         //Indicates that the client session is shadowing another session.
         Shadowing,
